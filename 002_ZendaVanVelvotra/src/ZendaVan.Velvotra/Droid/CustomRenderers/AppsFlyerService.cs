@@ -1,0 +1,6 @@
+namespace Guardian.Droid
+{
+    public class AppsFlyerService
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace Guardian.PCL.Enums
+{
+    public enum EmergencyUnlockType
+    {
+        UndefinedUnblock,
+        FiveMinutesUnblock,
+        CodeInvalid,
+        CodeAlreadyUsed
+    }
+}

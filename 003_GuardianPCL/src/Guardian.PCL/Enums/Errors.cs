@@ -1,0 +1,8 @@
+namespace Guardian.PCL.Enums
+{
+    public enum Errors
+    {
+        EmailNotFound,
+        EmailNotSended
+    }
+}

@@ -1,0 +1,13 @@
+namespace Guardian.PCL.Enums
+{
+    public enum InstallStep
+    {
+        Usage,
+        QrCode,
+        Admin,
+        Default,
+        EnableAutoStart,
+        AdditionalXiaomiPermissions,
+        EnableAppearOnTop
+    }
+}

@@ -1,0 +1,13 @@
+namespace Guardian.PCL.Enums
+{
+    public enum LockType
+    {
+        Online,
+        AllLocked,
+        TimeLimitLocked,
+        TimeScreenLocked,
+        PartialLock,
+        AdminDeactivated,
+        NoDevice
+    }
+}

@@ -1,0 +1,17 @@
+namespace Guardian.PCL.Enums
+{
+    public enum OnboardTutorial
+    {
+        Welcome,
+        TimeSleep,
+        School,
+        Homework,
+        DivertScreens,
+        CreateRoutine,
+        EditRoutine,
+        DaysRoutine,
+        HoursRoutine,
+        ActiveRoutine,
+        DropRoutine
+    }
+}

@@ -1,0 +1,10 @@
+namespace Guardian.PCL.Enums
+{
+    public enum PermissionType
+    {
+        Location,
+        Camera,
+        ReadExternalEstorage,
+        WriteExternalEstorage
+    }
+}

@@ -1,0 +1,10 @@
+namespace Guardian.PCL.Enums
+{
+    public enum RedirectPage
+    {
+        Default,
+        ChatPage,
+        InstallProcess,
+        TemporaryUnlock
+    }
+}

@@ -1,0 +1,29 @@
+using Guardian.PCL.Models;
+using Newtonsoft.Json;
+using System;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace Guardian.PCL.Business
+{
+    public class ContactBusiness : BaseBusiness
+    {
+        public static async Task SendContact(ContactModel model)
+        {
+            try
+            {
+                var content = new StringContent(JsonConvert.SerializeObject(model), Encoding.UTF8, "application/json");
+                HttpResponseMessage response = await GuardianHttpClient.PostAsync("api/contact", content);
+
+                HasNetConnection = response.IsSuccessStatusCode;
+
+                if (!HasNetConnection && ManageGuardianHttpClient(response.StatusCode))
+                {
+                    await SendContact(model);
+                }
+            }
+            catch (Exception) { }
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Guardian.PCL.Business
+{
+    public class TesteBusiness : BaseBusiness
+    {
+    }
+}
