@@ -16,12 +16,12 @@ public class BrowserHistoryModel  {
     {
         get
         {
-            if (Url.Contains("https://"))
+            if (Url.StartsWith("https://"))
             {
                 return Url.Substring(8);
             }
 
-            if (Url.Contains("http://"))
+            if (Url.StartsWith("http://"))
             {
                 return Url.Substring(7);
             }

@@ -253,6 +253,15 @@ namespace Guardian.PCL.Models
             }
         }
 
+        [JsonIgnore]
+        public bool IsFenneriaPayment
+        {
+            get
+            {
+                return Plan != null && Plan.PaymentType == PaymentType.Partner && Plan.PartnerName == "Fenneria";
+            }
+        }
+
         //Usuario é Freemium
         [JsonIgnore]
         public bool IsFreemium
@@ -378,7 +387,8 @@ namespace Guardian.PCL.Models
                     {
                         if (nowDate > purDate)
                         {
-                            result = new DateTime(nowDate.Year + 1, purDate.Month, purDate.Day).ToLongDateString();
+                            var anniversary = purDate.AddYears(nowDate.Year - purDate.Year);
+                            result = (anniversary.Date < nowDate.Date ? anniversary.AddYears(1) : anniversary).ToLongDateString();
                         }
                         else
                         {

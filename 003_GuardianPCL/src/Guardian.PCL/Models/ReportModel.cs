@@ -1,4 +1,3 @@
-using Guardian.PCL.Shared.Preferences;
 
 namespace Guardian.PCL.Models
 {

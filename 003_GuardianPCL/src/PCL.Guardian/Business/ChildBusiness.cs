@@ -1,4 +1,3 @@
-using Guardian.PCL.Functionality;
 using Guardian.PCL.Models;
 using Newtonsoft.Json;
 using System;

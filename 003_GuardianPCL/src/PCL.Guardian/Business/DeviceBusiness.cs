@@ -1,4 +1,3 @@
-using Guardian.PCL.Functionality;
 using Guardian.PCL.Models;
 using Guardian.PCL.Models.AppUsage;
 using MonkeyCache.FileStore;

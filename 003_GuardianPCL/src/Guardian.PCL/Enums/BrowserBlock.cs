@@ -1,0 +1,9 @@
+namespace Guardian.PCL.Enums
+{
+    public enum BrowserBlock
+    {
+        NoBlock,
+        ByDefault,
+        ByBrowser
+    }
+}

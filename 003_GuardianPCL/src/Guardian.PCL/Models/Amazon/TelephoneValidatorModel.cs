@@ -1,0 +1,6 @@
+namespace Guardian.PCL.Models.Amazon
+{
+    public class TelephoneValidatorModel
+    {
+    }
+}

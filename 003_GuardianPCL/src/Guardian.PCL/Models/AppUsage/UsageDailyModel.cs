@@ -1,0 +1,6 @@
+namespace Guardian.PCL.Models.AppUsage
+{
+    public class UsageDailyModel
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Guardian.PCL.Models.Payment
+{
+    public class PaymentGatewayResultModel
+    {
+    }
+}
