@@ -9,7 +9,7 @@ namespace Guardian.PCL.Business
     public class BaseBusiness
     {
         // The Guardian API's root; the GUARDIAN_API_URL setting points it at this machine
-        static readonly Uri ApiUrl = new Uri((Environment.GetEnvironmentVariable("GUARDIAN_API_URL") ?? "http://127.0.0.1:5080/").TrimEnd('/') + "/");
+        public static readonly Uri ApiUrl = new Uri((Environment.GetEnvironmentVariable("GUARDIAN_API_URL") ?? "http://127.0.0.1:5080/").TrimEnd('/') + "/");
 
         static TimeSpan? timeout;
         static bool retrying;
@@ -62,14 +62,18 @@ namespace Guardian.PCL.Business
         protected static string GetYouTubeLikedVidUrl(string token) =>
             new Uri(ApiUrl, "youtube/v3/videos?part=snippet&myRating=like&maxResults=50&access_token=" + token).ToString();
 
-        // Some calls name the API's other hosts; they are all the API at ApiUrl
+        // Some calls name the API's other hosts; they are all the API at ApiUrl. A success ends a retry streak.
         class ApiHostHandler : DelegatingHandler
         {
-            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
             {
                 if (request.RequestUri.IsAbsoluteUri && request.RequestUri.Authority != ApiUrl.Authority)
                     request.RequestUri = new Uri(ApiUrl, request.RequestUri.PathAndQuery.TrimStart('/'));
-                return base.SendAsync(request, cancellationToken);
+
+                var response = await base.SendAsync(request, cancellationToken);
+                if (response.IsSuccessStatusCode)
+                    retrying = false;
+                return response;
             }
         }
     }
