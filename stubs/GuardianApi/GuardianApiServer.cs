@@ -84,6 +84,9 @@ sealed class Api {
   static double N(JsonNode n, string k) => n is JsonObject o && o[k] is JsonValue v && (v.TryGetValue<double>(out var d) || double.TryParse(S(n, k), NumberStyles.Float, CultureInfo.InvariantCulture, out d)) ? d : 0;
   static DateTime? Dt(JsonNode n, string k) => DateTimeOffset.TryParse(S(n, k), CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out var d) && d.Year > 1 ? d.UtcDateTime : null;
   static bool E(string s) => string.IsNullOrWhiteSpace(s);
+  static string Digits(string s) => s == null ? null : new string(s.Where(char.IsDigit).ToArray());
+  JsonObject Subscriber(string partner, string phone) => E(Digits(phone)) ? null
+    : All("partner").FirstOrDefault(u => Eq(S(u, "PartnerName"), partner) && Digits(S(u, "Msisdn")) == Digits(phone));
   static bool Eq(string a, string b) => a != null && b != null && string.Equals(a.Trim(), b.Trim(), StringComparison.OrdinalIgnoreCase);
   static bool Has(string a, string b) => a != null && !E(b) && a.Contains(b, StringComparison.OrdinalIgnoreCase);
   // the objects of a list (a body, or field k of n), as copies
@@ -469,6 +472,17 @@ sealed class Api {
     M("GET", "youtube/v3/videos", x => YouTube(x, "LikedVideos", "standard"));
 
     // test hooks (tests and curl only)
+    // partners (telcos selling the plan): customers exist only when a test stores one
+    M("POST", "api/partner/user", x => J(All("partner").FirstOrDefault(u => E(S(u, "Msisdn")) && Digits(S(u, "PartnerUserId")) == Digits(S(x.O, "PartnerUserId"))
+      && Digits(S(u, "Document")) == Digits(S(x.O, "Document")))));
+    M("GET", "api/partner/{partner}/{phone}", x => J(Subscriber(x["partner"], x["phone"]) is JsonObject u ? new JsonObject { ["Msisdn"] = S(u, "Msisdn") } : null));
+    M("POST", "api/partner/fenneria/cancel", x => {
+      if (Subscriber("fenneria", x.Str) is not JsonObject u) return J(false);
+      All("partner").Remove(u);
+      foreach (var p in All("parent").Where(p => p["Plan"] is JsonObject plan && S(plan, "PartnerInternalUserId") == x.Str)) p["Plan"]["Status"] = "Canceled";
+      return J(true);
+    });
+    M("POST", "api/test/partner", x => PutId("partner", x.O));
     M("GET", "api/test/mail", x => J(Arr(All("mail"))));
     M("GET", "api/test/push", x => J(Arr(All("push"))));
     M("POST", "api/test/payment/approve", x => J(approvePayments = !(x.B is JsonValue v && v.TryGetValue<bool>(out var b) && !b)));

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Guardian.PCL.Business;
 using Guardian.PCL.Enums;
 using Guardian.PCL.Models;
+using Guardian.Shared;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using MonkeyCache.FileStore;
@@ -20,16 +20,9 @@ public class BusinessApiTests(ApiFixture api)
     static string NewId() => Guid.NewGuid().ToString("N");
     static string NewEmail() => $"p{NewId()}@example.com";
 
-    // as the app's CryptData keeps a password: Base64(16-byte salt + PBKDF2-SHA1 20-byte hash, 10000 rounds)
-    static string Crypt(string password)
-    {
-        var salt = RandomNumberGenerator.GetBytes(16);
-        return Convert.ToBase64String(salt.Concat(Rfc2898DeriveBytes.Pbkdf2(password, salt, 10000, HashAlgorithmName.SHA1, 20)).ToArray());
-    }
-
     static async Task<ParentModel> SignUp(string name, string password = "segredo1")
     {
-        var parent = new ParentModel { Name = name, Email = NewEmail(), Password = Crypt(password), Platform = "Android" };
+        var parent = new ParentModel { Name = name, Email = NewEmail(), Password = CryptData.Crypt(password), Platform = "Android" };
         Assert.NotEmpty(await ParentBusiness.Save(parent));
         return parent;
     }
@@ -52,7 +45,7 @@ public class BusinessApiTests(ApiFixture api)
     {
         var email = NewEmail();
         Assert.Null(await ParentBusiness.GetByEmail(email)); // NovaConta: the e-mail is free
-        var id = await ParentBusiness.Save(new ParentModel { Name = "Bruno Lima", Email = email, Password = Crypt("abc123") });
+        var id = await ParentBusiness.Save(new ParentModel { Name = "Bruno Lima", Email = email, Password = CryptData.Crypt("abc123") });
 
         Assert.Equal(id, (await ParentBusiness.GetByEmail(email))._id);
         Assert.Contains(await ParentBusiness.GetByName("Bruno Lima"), p => p._id == id);

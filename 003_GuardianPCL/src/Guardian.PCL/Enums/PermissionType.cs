@@ -5,6 +5,7 @@ namespace Guardian.PCL.Enums
         Location,
         Camera,
         ReadExternalEstorage,
-        WriteExternalEstorage
+        WriteExternalEstorage,
+        Storage
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace Guardian.PCL.Helpers
 {
@@ -20,6 +22,43 @@ namespace Guardian.PCL.Helpers
         public static long ConvertMilesecondsToMinutes(this long milliseconds)
         {
             return milliseconds / 60000;
+        }
+
+        // The app's own key for the personal data (names, gender, device details) that it sends to the API
+        static readonly byte[] DataKey = SHA256.HashData(Encoding.UTF8.GetBytes("Guardian.PCL.Helpers.Extensions"));
+
+        public static string EncryptString(this string text)
+        {
+            if (string.IsNullOrEmpty(text))
+                return text;
+
+            using var aes = Aes.Create();
+            aes.Key = DataKey;
+            var cipher = aes.EncryptCbc(Encoding.UTF8.GetBytes(text), aes.IV);
+            return Convert.ToBase64String(aes.IV) + ":" + Convert.ToBase64String(cipher);
+        }
+
+        // Text that isn't in the encrypted form (sent by a child's phone, or from before the encryption) is shown as it is
+        public static string DecryptString(this string text)
+        {
+            var parts = text?.Split(':');
+            if (parts == null || parts.Length != 2)
+                return text;
+
+            try
+            {
+                using var aes = Aes.Create();
+                aes.Key = DataKey;
+                return Encoding.UTF8.GetString(aes.DecryptCbc(Convert.FromBase64String(parts[1]), Convert.FromBase64String(parts[0])));
+            }
+            catch (FormatException)
+            {
+                return text;
+            }
+            catch (CryptographicException)
+            {
+                return text;
+            }
         }
     }
 }

@@ -15,6 +15,8 @@ namespace Guardian
     {
         private readonly Navigation _navigation = new Navigation();
 
+        public bool GoToYouTube { get; set; }
+
         public AppPayment()
         {
             InitializeComponent();
@@ -131,7 +133,7 @@ namespace Guardian
                 if (await InAppPurchase.CheckPurchase(productId))
                 {
                     await DisplayAlert(AppResources.AlertTitleErrorOops, AppResources.AppPaymentUserAlreadyHavePlan, AppResources.AlertBtnOk);
-                    _navigation.RedirectToStartPageUpdatingSession(false);
+                    _navigation.RedirectToStartPageUpdatingSession(GoToYouTube);
                     return;
                 }
 
@@ -142,7 +144,7 @@ namespace Guardian
                     AnalyticsService.TrackEvent(PageCategory.Payment, EventCategory.NewPlan);
 
                     await DisplayAlert(AppResources.AlertTitleCongratulations, AppResources.AppPaymentUserBought, AppResources.AlertBtnOk);
-                    _navigation.RedirectToStartPageUpdatingSession(false);
+                    _navigation.RedirectToStartPageUpdatingSession(GoToYouTube);
 
                     return;
                 }

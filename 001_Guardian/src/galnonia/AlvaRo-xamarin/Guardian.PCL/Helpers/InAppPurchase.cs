@@ -1,7 +1,6 @@
 using Guardian.PCL.Business;
 using Guardian.PCL.Enums;
 using Guardian.PCL.Models;
-using Guardian.PCL.Models.ApiServices;
 using Guardian.Shared;
 using Plugin.InAppBilling;
 using Plugin.InAppBilling.Abstractions;

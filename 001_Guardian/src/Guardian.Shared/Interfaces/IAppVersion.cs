@@ -1,0 +1,7 @@
+namespace Guardian.Shared
+{
+    public interface IAppVersion
+    {
+        string GetVersion();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Guardian.Shared.Interfaces
+{
+    public interface IGetPhoneNumber
+    {
+        string GetPhoneNumber();
+    }
+}

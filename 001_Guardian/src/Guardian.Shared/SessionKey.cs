@@ -1,0 +1,11 @@
+namespace Guardian.Shared
+{
+    public enum SessionKey
+    {
+        Parent,
+        GoneToParentApp,
+        FirebaseDeviceId,
+        NotificationToken,
+        LastCheckApp
+    }
+}

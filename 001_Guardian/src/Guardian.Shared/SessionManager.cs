@@ -1,0 +1,133 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Guardian.Helpers;
+using Guardian.PCL.Business;
+using Guardian.PCL.Enums;
+using Guardian.PCL.Helpers;
+using Guardian.PCL.Models;
+using Guardian.Resources;
+using MonkeyCache.FileStore;
+using Xamarin.Forms;
+
+namespace Guardian.Shared
+{
+    // The parent's session on the phone, kept in the MonkeyCache barrel
+    public class SessionManager
+    {
+        public static string URL => "https://www.subscriptions-portal.example/";
+
+        static readonly TimeSpan SessionLife = TimeSpan.FromDays(365);
+
+        public static T Get<T>(SessionKey key) => Barrel.Current.Get<T>("Session-" + key);
+
+        public static void Set(SessionKey key, object value)
+        {
+            if (value == null)
+                Barrel.Current.Empty("Session-" + key);
+            else
+                Barrel.Current.Add("Session-" + key, value, SessionLife);
+        }
+
+        public static void Set(SessionKey key, string value) => Set(key, (object)value);
+
+        public static ParentModel GetParentFromSession() => Get<ParentModel>(SessionKey.Parent);
+
+        public static void UpdateParentInSession(ParentModel parent, bool newSession = false)
+        {
+            Set(SessionKey.Parent, parent);
+            if (newSession)
+                Set(SessionKey.LastCheckApp, DateTime.Now);
+        }
+
+        public static void CleanSession() => Set(SessionKey.Parent, null);
+
+        // Reloads the parent from the API, sending this phone's details, and logs the session
+        public static ParentModel GetParentFromDbUpdateAndLogSession()
+        {
+            var parent = GetParentFromSession();
+            if (string.IsNullOrWhiteSpace(parent?._id))
+                return parent;
+
+            var updated = AsyncHelpers.RunSync(() => ParentBusiness.UpdateAndGetParentById(new ParentFilterModel
+            {
+                _id = parent._id,
+                NotificationToken = Get<string>(SessionKey.FirebaseDeviceId),
+                Platform = Device.RuntimePlatform,
+                AppVersion = GetAppVersion(),
+                DeviceDetail = GetDeviceDetail().EncryptString(),
+                Language = "pt-BR"
+            }));
+            if (string.IsNullOrWhiteSpace(updated?.Email))
+                return parent;
+
+            AsyncHelpers.RunSync(async () =>
+            {
+                await SessionLogBusiness.Save(new SessionLogModel { ParentId = updated._id, Event = "Session", Platform = Device.RuntimePlatform, InsertDate = DateTime.Now });
+                return true;
+            });
+            UpdateParentInSession(updated, true);
+            return updated;
+        }
+
+        // Finds the parent of a Facebook, Google or Apple account by e-mail, or signs it up, and logs the access
+        public static async Task<ParentModel> ValidateSocialLoginAndLogAccess(ParentModel social)
+        {
+            var parent = await ParentBusiness.GetByEmail(social.Email);
+            if (string.IsNullOrWhiteSpace(parent?._id))
+            {
+                parent = social;
+                parent.Platform = Device.RuntimePlatform;
+                parent.Origin = Origin.AlvaRo;
+                parent.InsertDate = DateTime.Now;
+            }
+            else if (parent.FacebookId == social.FacebookId)
+                return await ParentBusiness.GetByIdNoCache(parent._id, Device.RuntimePlatform, true);
+
+            parent.FacebookId = social.FacebookId;
+            var id = await ParentBusiness.Save(parent);
+            return string.IsNullOrWhiteSpace(id) ? null : await ParentBusiness.GetByIdNoCache(id, Device.RuntimePlatform, true);
+        }
+
+        public static bool CheckPermissions()
+        {
+            var permissions = DependencyService.Get<ICheckPermissions>();
+            return new[] { PermissionType.Location, PermissionType.Camera, PermissionType.Storage }.All(permissions.PermissionGranted);
+        }
+
+        // False, with a toast, when the API can't be reached; then the NoNetConnection page if asked
+        public static async Task<bool> CheckNetThenShowToast(bool showNoNetPage = false)
+        {
+            if (await DeviceLogBusiness.CheckNet())
+                return true;
+
+            DependencyService.Get<IToastMessage>().longAlert(AppResources.ToastNoNetConnection);
+            if (showNoNetPage)
+                Application.Current.MainPage = new NoNetConnection();
+            return false;
+        }
+
+        // Sends the error to the device log of the API when it can be reached; else the NoNetConnection page if asked
+        public static async void CheckNetThenLog(Exception ex, string where, bool showNoNetPage = false)
+        {
+            if (await CheckNetThenShowToast(showNoNetPage))
+                await DeviceLogBusiness.Save(new DeviceLogModel
+                {
+                    Error = ex.Message,
+                    ErrorType = ex.GetType().Name,
+                    Key = DeviceLogType.Parent,
+                    AppVersion = GetAppVersion(),
+                    Diagnostic = where + "\n" + ex,
+                    InsertDate = DateTime.Now
+                });
+        }
+
+        public static string GetAppVersion() => DependencyService.Get<IAppVersion>().GetVersion();
+
+        public static string GetDeviceDetail() => $"{Device.RuntimePlatform} {Device.Idiom}";
+
+        public static string GetPlatformPaymentType() => Device.RuntimePlatform == Device.iOS ? PaymentType.Apple : PaymentType.Google;
+
+        public static string GetPlatformPaymentOrigin() => Device.RuntimePlatform.ToLower();
+    }
+}

@@ -1,0 +1,50 @@
+using Android.App;
+using Android.Content;
+using Android.Content.PM;
+using Android.Gms.Auth.Api;
+using Android.OS;
+using Android.Telephony;
+using Plugin.CurrentActivity;
+using Xamarin.Forms;
+
+[assembly: Dependency(typeof(Guardian.Droid.ToastAndroid))]
+[assembly: Dependency(typeof(Guardian.Droid.AndroidVersion))]
+[assembly: Dependency(typeof(Guardian.Droid.GoogleManager))]
+[assembly: Dependency(typeof(Guardian.Droid.CheckPermission))]
+[assembly: Dependency(typeof(Guardian.Droid.PlatformMethods))]
+[assembly: ExportRenderer(typeof(Guardian.Helpers.CustomMap), typeof(Guardian.Droid.CustomRenderes.CustomMapRender))]
+[assembly: ExportRenderer(typeof(Guardian.CustomRenderes.CustomSlider), typeof(Guardian.Droid.CustomRenderes.CustomSlider))]
+
+namespace Guardian.Droid
+{
+    [Activity(Label = "Guardian", MainLauncher = true, LaunchMode = LaunchMode.SingleTask)]
+    public class MainActivity : global::Xamarin.Forms.Platform.Android.FormsAppCompatActivity
+    {
+        protected override void OnCreate(Bundle bundle)
+        {
+            base.OnCreate(bundle);
+            CrossCurrentActivity.Current.Init(this, bundle);
+            global::Xamarin.Forms.Forms.Init(this, bundle);
+            LoadApplication(new App());
+        }
+
+        public string GetPhoneNumber()
+        {
+            var telephony = (TelephonyManager)GetSystemService(TelephonyService);
+            return telephony?.Line1Number ?? "";
+        }
+
+        protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
+        {
+            base.OnActivityResult(requestCode, resultCode, data);
+            if (requestCode == 1) // MY_REQUEST_CODE_SIGN_IN (GoogleManager.Login)
+                GoogleManager.Instance.OnAuthCompleted(Auth.GoogleSignInApi.GetSignInResultFromIntent(data));
+        }
+
+        public override void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
+        {
+            Plugin.Permissions.PermissionsImplementation.Current.OnRequestPermissionsResult(requestCode, permissions, grantResults);
+            base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+using System.IO;
+using System.Linq;
+using Android.App;
+using Guardian.Droid;
+using Guardian.PCL.Models;
+using Guardian.Shared;
+using Xamarin.Forms;
+
+namespace Guardian.Tests;
+
+// The phone as stubs/Phone starts it, driven through the console screen's commands
+static class Phone
+{
+    // A fresh phone (empty storage), with the granted permissions and, if given, the parent already logged in after the first run
+    public static string Start(string permissions = "all", ParentModel loggedIn = null)
+    {
+        ConsoleScreen.Reset();
+        var data = Environment.GetEnvironmentVariable("GUARDIAN_DATA");
+        if (Directory.Exists(data))
+            foreach (var file in Directory.GetFiles(data))
+                File.Delete(file);
+        if (loggedIn != null)
+        {
+            SessionManager.Set(SessionKey.GoneToParentApp, true);
+            SessionManager.UpdateParentInSession(loggedIn);
+        }
+
+        Environment.SetEnvironmentVariable("GUARDIAN_PERMISSIONS", permissions);
+        ConsoleScreen.Current.Invoke(() => new Instrumentation().CallActivityOnCreate(new MainActivity(), null));
+        return Do("show");
+    }
+
+    // Runs the commands one after the other; the screen printed after the last
+    public static string Do(params string[] commands) => commands.Select(ConsoleScreen.Current.Execute).ToArray().Last();
+}
