@@ -6,6 +6,12 @@ namespace Guardian.Shared
         GoneToParentApp,
         FirebaseDeviceId,
         NotificationToken,
-        LastCheckApp
+        LastCheckApp,
+        CameraAskAgain,
+        IsAlreadyCreatedDefaultTimeLimits,
+        AppUsageWeekChart,
+        ConfigurateYoutube,
+        YoutubeAccessModel,
+        YoutubeListModel
     }
 }

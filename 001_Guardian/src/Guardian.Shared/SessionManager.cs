@@ -42,6 +42,31 @@ namespace Guardian.Shared
 
         public static void CleanSession() => Set(SessionKey.Parent, null);
 
+        // The child as the API has it now, else as the session last saw it
+        public static async Task<ChildModel> GetChildFromSession(string childId)
+        {
+            var child = await ChildBusiness.GetById(childId);
+            if (child == null)
+                return GetParentFromSession()?.Childs.FirstOrDefault(c => c._id == childId);
+
+            UpdateChildInSession(child);
+            return child;
+        }
+
+        public static void UpdateChildInSession(ChildModel child)
+        {
+            var parent = GetParentFromSession();
+            if (parent == null || child == null)
+                return;
+
+            var index = parent.Childs.FindIndex(c => c._id == child._id);
+            if (index < 0)
+                parent.Childs.Add(child);
+            else
+                parent.Childs[index] = child;
+            UpdateParentInSession(parent);
+        }
+
         // Reloads the parent from the API, sending this phone's details, and logs the session
         public static ParentModel GetParentFromDbUpdateAndLogSession()
         {
@@ -129,5 +154,11 @@ namespace Guardian.Shared
         public static string GetPlatformPaymentType() => Device.RuntimePlatform == Device.iOS ? PaymentType.Apple : PaymentType.Google;
 
         public static string GetPlatformPaymentOrigin() => Device.RuntimePlatform.ToLower();
+    }
+
+    public static class ExceptionExtensions
+    {
+        public static void CheckNetThenLog(this Exception ex, string where, bool showNoNetPage = false) =>
+            SessionManager.CheckNetThenLog(ex, where, showNoNetPage);
     }
 }
