@@ -66,6 +66,7 @@ sealed class X {
 sealed class Api {
   readonly WebApplication app;
   readonly Dictionary<string, List<JsonObject>> db = new();
+  readonly Dictionary<string, byte[]> images = new();
   bool approvePayments; // billing declines unless a test switches it (POST api/test/payment/approve)
 
   public Api(WebApplication a) {
@@ -234,6 +235,13 @@ sealed class Api {
   // ---- routes ----
   public void Map() {
     M("GET", "token", x => Ok());
+    // profile pictures (the app's ImageManager): kept as sent, served back at the names ProfilePictureUrl uses
+    app.MapPut("images/{name}", async (HttpContext c, string name) => {
+      var m = new MemoryStream(); await c.Request.Body.CopyToAsync(m);
+      lock (images) images[name] = m.ToArray();
+      return Ok();
+    });
+    app.MapGet("images/{name}", (string name) => { lock (images) return images.TryGetValue(name, out var b) ? Results.Bytes(b, "image/png") : Results.NotFound(); });
 
     // parents
     M("POST", "api/parent", x => {
