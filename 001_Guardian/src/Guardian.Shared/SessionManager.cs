@@ -40,6 +40,9 @@ namespace Guardian.Shared
                 Set(SessionKey.LastCheckApp, DateTime.Now);
         }
 
+        // The parent kept on the phone, without asking the API
+        public static Task<ParentModel> GetLocalParentModel() => Task.FromResult(GetParentFromSession());
+
         public static void CleanSession() => Set(SessionKey.Parent, null);
 
         // The child as the API has it now, else as the session last saw it

@@ -45,18 +45,22 @@ namespace Guardian
         }
 
         async void BtnCard_Clicked(object sender, EventArgs e) =>
-            await CloseAndOpen(new Payment(false, _plan._id, _intervals[Math.Max(pickInterval.SelectedIndex, 0)]));
+            await CloseAndOpen(new Payment(false, _plan._id, _intervals[Math.Max(pickInterval.SelectedIndex, 0)], txtCupom.Text?.Trim()));
 
-        async void BtnStore_Clicked(object sender, EventArgs e) => await CloseAndOpen(new AppPayment());
+        async void BtnStore_Clicked(object sender, EventArgs e) => await CloseAndOpen(new AppPayment(), true);
+
+        async void BtnPartner_Clicked(object sender, EventArgs e) => await CloseAndOpen(new AppPayment2());
 
         async void BtnClose_Clicked(object sender, EventArgs e) => await Navigation.PopModalAsync();
 
-        async Task CloseAndOpen(Page page)
+        // AppPayment closes itself with PopModalAsync on Android: it opens as a modal
+        async Task CloseAndOpen(Page page, bool modal = false)
         {
             try
             {
                 await Navigation.PopModalAsync();
-                await Application.Current.MainPage.Navigation.PushAsync(page);
+                var navigation = Application.Current.MainPage.Navigation;
+                await (modal ? navigation.PushModalAsync(page) : navigation.PushAsync(page));
             }
             catch (Exception ex)
             {

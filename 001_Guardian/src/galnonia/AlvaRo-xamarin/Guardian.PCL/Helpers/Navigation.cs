@@ -16,7 +16,7 @@ namespace Guardian.Helpers
             RedirectToStartPage(null, true, false);
         }
 
-        public void RedirectToStartPage(ParentModel parentModel = null, bool renew = false, bool checkPermissions = true, bool goGoToYouTube = false)
+        public void RedirectToStartPage(ParentModel parentModel = null, bool renew = false, bool checkPermissions = true, bool goGoToYouTube = false, bool forceReset = false)
         {
             try
             {

@@ -1,0 +1,2 @@
+// AppPayment2 imports this namespace but uses none of its members
+namespace Guardian.PCL.ViewModels { }
