@@ -6,16 +6,15 @@ using Xamarin.Forms.Xaml;
 
 namespace Guardian
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class LimiteOnboarding : ContentPage
 	{
 		static readonly Color AccentColor = Color.FromHex("#EE0077");
 		static readonly Color TextGrayColor = Color.FromHex("#808080");
 
-		public LimiteOnboarding()
-		{
-			InitializeComponent();
-		}
+		StackLayout stepZero, stepOne, stepTwo, stepThree, stepFour, stepFive, stepSix, stepSeven, stepEigth, stepNine, stepTen, stkDevicesChild;
+		Button btnOnboardOne, btnOnboardTwo, btnOnboardThree, btnOnboardFour, btnOnboardFive, btnOnboardSix, btnOnboardSeven, btnOnboardEight, btnOnboardNine, btnOnboardTen, btnOnboardNext;
+		BoxView progress01, progress02, progress03, progress04, progress05, progress06, progress07, progress08, progress09, progress10;
+		Image imgsleep, imgschool, imghomework, imgdivertscreens, imgactiveroutine, imgeditroutine, imghoursroutine, imgdaysroutine, imgdeleteroutine, imgcreateroutine;
 
 		private void InitializeComponent()
 		{

@@ -12,6 +12,7 @@ namespace Guardian.PCL.Enums
         DaysRoutine,
         HoursRoutine,
         ActiveRoutine,
-        DropRoutine
+        DropRoutine,
+        One = 0, Two, Three, Four, Five, Six, Seven, Eigth, Nine, Ten, Next // LimiteOnboarding's steps, from the default
     }
 }

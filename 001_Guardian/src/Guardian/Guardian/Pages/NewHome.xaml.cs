@@ -56,5 +56,9 @@ namespace Guardian
             lblChild.Text = _childModel.Name.DecryptString();
             stkChild.IsVisible = true;
         }
+
+        async void BtnLimiteOnboarding_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new LimiteOnboarding(_childModel._id));
+
+        async void BtnEmergencyUnlock_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new EmergencyUnlock());
     }
 }

@@ -143,7 +143,7 @@ namespace Guardian
             }
             catch (Exception exc)
             {
-                await SessionManager.CheckNetThenLog(exc, "InstallationProcess.LoadPage", true);
+                SessionManager.CheckNetThenLog(exc, "InstallationProcess.LoadPage", true);
             }
         }
 
@@ -307,7 +307,7 @@ namespace Guardian
             }
             catch (Exception exc)
             {
-                await SessionManager.CheckNetThenLog(exc, "ManageLayout-Step:" + step, true);
+                SessionManager.CheckNetThenLog(exc, "ManageLayout-Step:" + step, true);
             }
         }
 
