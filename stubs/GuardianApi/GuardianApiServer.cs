@@ -81,6 +81,7 @@ sealed class Api {
   static string NewId() => Convert.ToHexString(RandomNumberGenerator.GetBytes(12)).ToLowerInvariant();
   static string Code(int n, string abc = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789") => new(Enumerable.Range(0, n).Select(_ => abc[RandomNumberGenerator.GetInt32(abc.Length)]).ToArray());
   public static string S(JsonNode n, string k) => n is JsonObject o && o[k] is JsonValue v ? (v.TryGetValue<string>(out var s) ? s : v.ToJsonString()) : null;
+  static bool Active(JsonObject t) => t["IsActive"] == null || B(t, "IsActive"); // a routine saved without IsActive is on, as LimiteTempo shows it
   static bool B(JsonNode n, string k) => n is JsonObject o && o[k] is JsonValue v && (v.TryGetValue<bool>(out var b) ? b : S(n, k)?.ToLowerInvariant() == "true");
   static double N(JsonNode n, string k) => n is JsonObject o && o[k] is JsonValue v && (v.TryGetValue<double>(out var d) || double.TryParse(S(n, k), NumberStyles.Float, CultureInfo.InvariantCulture, out d)) ? d : 0;
   static DateTime? Dt(JsonNode n, string k) => DateTimeOffset.TryParse(S(n, k), CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out var d) && d.Year > 1 ? d.UtcDateTime : null;
@@ -305,7 +306,7 @@ sealed class Api {
       if (c == null) return J(null);
       var l = c["AppLock"]?.DeepClone() as JsonObject ?? new JsonObject { ["IsSaved"] = false, ["IsAllLocked"] = false, ["IsUninstalling"] = false,
         ["LockedPackages"] = new JsonArray(), ["LocInterval"] = 0, ["ActiveAlerts"] = new JsonArray() };
-      l["TimeLimits"] = Arr(Of("timelimit", "ChildId", Id(c)).Where(t => B(t, "IsActive")));
+      l["TimeLimits"] = Arr(Of("timelimit", "ChildId", Id(c)).Where(Active));
       return J(l);
     });
     M("DELETE", "api/child", x => Upd("child", new JsonObject { ["_id"] = Id(x.O), ["DeleteDate"] = Now }, "DeleteDate"));
@@ -355,7 +356,7 @@ sealed class Api {
     M("POST", "api/timelimit", x => PutId("timelimit", x.O));
     M("PUT", "api/timelimit/update", x => Store("timelimit", x.B));
     M("GET", "api/timelimit/child/{id}", x => J(Arr(Of("timelimit", "ChildId", x["id"]))));
-    M("GET", "api/timelimit/onlyactive/{id}", x => J(Arr(Of("timelimit", "ChildId", x["id"]).Where(t => B(t, "IsActive")))));
+    M("GET", "api/timelimit/onlyactive/{id}", x => J(Arr(Of("timelimit", "ChildId", x["id"]).Where(Active))));
     M("DELETE", "api/timelimit/{id}", x => All("timelimit").RemoveAll(t => Id(t) == x["id"]) > 0 ? Ok() : NotFound());
     // usage (screen-time) limits are those with a UsageLimit; routines carry UsageLimit 0
     M("DELETE", "api/timelimit/usagelimit/{id}", x => { All("timelimit").RemoveAll(t => S(t, "ChildId") == x["id"] && N(t, "UsageLimit") > 0); return Ok(); });

@@ -58,5 +58,9 @@ namespace Guardian
         }
 
         async void BtnPremium_Clicked(object sender, EventArgs e) => await Navigation.PushModalAsync(new ChoosePayment());
+
+        async void BtnLimiteOnboarding_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new LimiteOnboarding(_childModel._id));
+
+        async void BtnEmergencyUnlock_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new EmergencyUnlock());
     }
 }
