@@ -12,6 +12,7 @@ namespace Guardian.Shared
         AppUsageWeekChart,
         ConfigurateYoutube,
         YoutubeAccessModel,
-        YoutubeListModel
+        YoutubeListModel,
+        PlanControls
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Guardian.Helpers;
@@ -112,6 +113,20 @@ namespace Guardian.Shared
             parent.FacebookId = social.FacebookId;
             var id = await ParentBusiness.Save(parent);
             return string.IsNullOrWhiteSpace(id) ? null : await ParentBusiness.GetByIdNoCache(id, Device.RuntimePlatform, true);
+        }
+
+        // A plan control (PlanControlType) kept in the session: true, and the event recorded, while fewer than
+        // limitPerDay of its events happened today; so a warning limited to once a day shows on the first call only
+        public static bool SaveAndGetControl(string controlType, int limitPerDay)
+        {
+            var controls = Get<List<PlanControl>>(SessionKey.PlanControls) ?? new List<PlanControl>();
+            controls.RemoveAll(c => c.ControlDate.Date != DateTime.Today);
+            if (controls.Count(c => c.Type == controlType) >= limitPerDay)
+                return false;
+
+            controls.Add(new PlanControl { Type = controlType, ControlDate = DateTime.Now });
+            Set(SessionKey.PlanControls, controls);
+            return true;
         }
 
         public static bool CheckPermissions()

@@ -2,6 +2,7 @@ using Guardian.CustomRenderes;
 using Guardian.Helpers;
 using Guardian.PCL.Business;
 using Guardian.PCL.Enums;
+using Guardian.PCL.Helpers;
 using Guardian.PCL.Models;
 using Guardian.Resources;
 using Guardian.Shared;
@@ -158,7 +159,7 @@ namespace Guardian
 				{
 					if (_showWarningMessages && child.Devices.Count == 0)
 					{
-						warningsNoDevice.AppendLine($"{child.Name} {AppResources.LocationAlertTextNoDevice}");
+						warningsNoDevice.AppendLine($"{child.Name.DecryptString()} {AppResources.LocationAlertTextNoDevice}");
 					}
 					else
 					{
@@ -192,7 +193,7 @@ namespace Guardian
 									MarkerId = "Child",
 									Type = PinType.Place,
 									Position = position,
-									Label = $"{child.Name} - {device.Model}",
+									Label = $"{child.Name.DecryptString()} - {device.Model}",
 									Address = address,
 									Url = _parentModel.ProfilePictureUrl,
 								};

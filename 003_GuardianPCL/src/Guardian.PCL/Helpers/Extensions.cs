@@ -14,7 +14,7 @@ namespace Guardian.PCL.Helpers
             return DateTime.SpecifyKind(date.ToUniversalTime().Add(BrasiliaOffset), DateTimeKind.Unspecified);
         }
 
-        public static string ConvertToBrazilianDate(DateTime date)
+        public static string ConvertToBrazilianDate(this DateTime date)
         {
             return ConvertDateToBrazilianDate(date).ToString("dd/MM/yyyy HH:mm");
         }
@@ -22,6 +22,39 @@ namespace Guardian.PCL.Helpers
         public static long ConvertMilesecondsToMinutes(this long milliseconds)
         {
             return milliseconds / 60000;
+        }
+
+        public static long ConvertMilesecondsToHour(this long milliseconds)
+        {
+            return milliseconds / 3600000;
+        }
+
+        // "2h 5min", "45min", or "30s" under a minute
+        public static string ConvertMilesecondsToHumanView(this long milliseconds)
+        {
+            var time = TimeSpan.FromMilliseconds(milliseconds);
+            var hours = (long)time.TotalHours;
+            if (hours > 0)
+                return $"{hours}h {time.Minutes}min";
+            return time.Minutes > 0 ? $"{time.Minutes}min" : $"{time.Seconds}s";
+        }
+
+        public static double ConvertMilesecondToMinute(this double milliseconds)
+        {
+            return milliseconds / 60000;
+        }
+
+        public static int ConvertMinuteToMilesecond(this int minutes)
+        {
+            return minutes * 60000;
+        }
+
+        static readonly string[] Months = { "Janeiro", "Fevereiro", "Março", "Abril", "Maio", "Junho", "Julho", "Agosto", "Setembro", "Outubro", "Novembro", "Dezembro" };
+
+        // "1".."12" -> the month's name; anything else as it is
+        public static string ConvertToMonthFromString(this string month)
+        {
+            return int.TryParse(month, out var number) && number >= 1 && number <= 12 ? Months[number - 1] : month;
         }
 
         // The app's own key for the personal data (names, gender, device details) that it sends to the API

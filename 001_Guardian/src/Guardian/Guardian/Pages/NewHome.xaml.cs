@@ -56,5 +56,11 @@ namespace Guardian
             lblChild.Text = _childModel.Name.DecryptString();
             stkChild.IsVisible = true;
         }
+
+        async void BtnAppsUsage_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new AppsUsageDetail(_childModel._id));
+
+        async void BtnInstalledApps_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new InstalledAppsHistory(_childModel._id));
+
+        async void BtnLocation_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new Location(_childModel._id));
     }
 }

@@ -131,6 +131,7 @@ namespace Guardian
                     return _appsChart;
                 }
 
+                _parentModel = _parentModel ?? SessionManager.GetParentFromSession();
                 _childModel = await SessionManager.GetChildFromSession(_childId);
                 _apps = await DeviceBusiness.GetAppsFromAllDevices(_childModel, true);
 
@@ -185,7 +186,7 @@ namespace Guardian
                 {
                     //Message
                     lblDaily.Text = _childModel?.Devices?.Count == 0
-                        ? AppResources.NoDeviceFoundFor + " " + _childModel.Name + "."
+                        ? AppResources.NoDeviceFoundFor + " " + _childModel.Name.DecryptString() + "."
                         : AppResources.CouldntObtainInformationOfDevice;
 
                     //Show all Daily button
@@ -274,7 +275,7 @@ namespace Guardian
                 {
                     //Message
                     lblWeekly.Text = _childModel?.Devices?.Count == 0
-                        ? AppResources.NoDeviceFoundFor + " " + _childModel.Name + "."
+                        ? AppResources.NoDeviceFoundFor + " " + _childModel.Name.DecryptString() + "."
                         : AppResources.CouldntObtainInformationOfDevice;
 
                     //Show all Weekly button
@@ -348,7 +349,7 @@ namespace Guardian
                 {
                     //Message
                     lblMonthly.Text = _childModel?.Devices?.Count == 0
-                        ? AppResources.NoDeviceFoundFor + " " + _childModel.Name + "."
+                        ? AppResources.NoDeviceFoundFor + " " + _childModel.Name.DecryptString() + "."
                         : AppResources.CouldntObtainInformationOfDevice;
 
                     //Show all Monthly button
@@ -490,6 +491,31 @@ namespace Guardian
         {           
             await Navigation.PopToRootAsync();
         }
+
+        //Relatórios semanal e mensal que o dispositivo enviou
+        private async Task<AppUsageDetailChartModel> LoadReport()
+        {
+            _childModel = _childModel ?? await SessionManager.GetChildFromSession(_childId);
+            AppUsageDetailChartModel report = null;
+            foreach (var device in _childModel?.Devices ?? new List<DeviceModel>())
+                report = report ?? await DeviceAppReportBusiness.GetByDeviceId(device._id);
+            if (report != null)
+            {
+                report.WeekCharts = report.WeekCharts ?? new List<WeekChart>();
+                report.MonthCharts = report.MonthCharts ?? new List<MonthChart>();
+            }
+            SessionManager.Set(SessionKey.AppUsageWeekChart, report);
+            return report;
+        }
+
+        private async void BtnWeeklyReport_Clicked(object sender, EventArgs e) =>
+            await Navigation.PushAsync(new AppUsageWeeklyReport(await LoadReport(), _childModel));
+
+        private async void BtnMonthlyReport_Clicked(object sender, EventArgs e) =>
+            await Navigation.PushAsync(new AppUsageWeeklyOrMonthlyReport(await LoadReport(), _childModel));
+
+        private async void ToolbarItemScreenTimeTutorial_Clicked(object sender, EventArgs e) =>
+            await Navigation.PushAsync(new Tutorials.ScreenTimeTutorial());
 
         private async void frmNotPremium_OnTapped(object sender, EventArgs e)
         {

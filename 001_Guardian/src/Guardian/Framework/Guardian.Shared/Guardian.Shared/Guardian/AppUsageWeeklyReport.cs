@@ -20,7 +20,7 @@ namespace Guardian
         readonly List<WeekChart> _weekCharts;
         readonly ChildModel _childModel;
         readonly string _childName;
-        readonly double _averageTime;
+        double _averageTime;
         private int _age;
         private string _usageStatus;
 
@@ -285,6 +285,7 @@ namespace Guardian
                 lblAverageTitle.Text = AppResources.AppUsageWeekReporWeekly + " " + _childName + " " + AppResources.AppUsageWeekReportOnPeriodMedia;
                 var avg = (long)items.Average(x => x.TimeUsed).Value;
                 lblAverage.Text = avg.ConvertMilesecondsToHumanView() ?? "";
+                _averageTime = TimeSpan.FromMilliseconds(avg).TotalHours;
 
 
                 var maxTime = items.Max(x => x.TimeUsed);
