@@ -62,5 +62,11 @@ namespace Guardian
         async void BtnLimiteOnboarding_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new LimiteOnboarding(_childModel._id));
 
         async void BtnEmergencyUnlock_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new EmergencyUnlock());
+
+        async void BtnAppsUsage_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new AppsUsageDetail(_childModel._id));
+
+        async void BtnInstalledApps_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new InstalledAppsHistory(_childModel._id));
+
+        async void BtnLocation_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new Location(_childModel._id));
     }
 }
