@@ -492,6 +492,7 @@ sealed class Api {
     });
     M("POST", "api/test/partner", x => PutId("partner", x.O));
     M("GET", "api/test/mail", x => J(Arr(All("mail"))));
+    M("GET", "api/test/cancellog", x => J(Arr(All("cancellog"))));
     M("GET", "api/test/push", x => J(Arr(All("push"))));
     M("POST", "api/test/payment/approve", x => J(approvePayments = !(x.B is JsonValue v && v.TryGetValue<bool>(out var b) && !b)));
     M("POST", "api/test/carnet", x => PutId("carnet", x.O));

@@ -55,7 +55,7 @@ namespace Guardian
                 lblEmail.Text = _parentModel.Email;
 
                 if (_parentModel.BirthDay != null)
-                    lblBirthDate.Text = _parentModel.BirthDay.Value.AddDays(-1).ToShortDateString();
+                    lblBirthDate.Text = _parentModel.BirthDay.Value.AddDays(-1).ToString("dd/MM/yyyy");
 
                 parentPicture.GestureRecognizers.Add(
                     new TapGestureRecognizer
@@ -65,7 +65,7 @@ namespace Guardian
 
                 parentPicture.Source = _parentModel.ProfilePictureUrl == "ic_avatar.png" ? "ic_add_photo.png" : _parentModel.ProfilePictureUrl;
 
-                lblPlanName.Text = TranslateModelsTexts.PlanName(_parentModel.IsPremium, _parentModel.IsPremiumWaitingPayment, _parentModel.IsFree, _parentModel.Plan.Type);
+                lblPlanName.Text = TranslateModelsTexts.PlanName(_parentModel.IsPremium, _parentModel.IsPremiumWaitingPayment, _parentModel.IsFree, _parentModel.Plan?.Type);
 
                 lblNextRecurrency.IsVisible = _parentModel.Plan?.Status != "Cancelado" && _parentModel.IsPremium && _parentModel.Plan?.ExpirationDate == null && !_parentModel.IsPartnerPayment;
                 lblNextRecurrencyText.Text = _parentModel.NextRecurrencyDate;
@@ -701,12 +701,12 @@ namespace Guardian
 
         public bool CanChangePlanandIsInAppPurchase()
         {
-            if (_parentModel.Plan.Status == PCL.Enums.PlanStatus.Canceled)
+            if (_parentModel.Plan?.Status == PCL.Enums.PlanStatus.Canceled)
             {
                 btnAlterarPlano.IsVisible = btnCancelarPlano.IsVisible = false;
                 return true;
             }
-            else if (_parentModel.Plan?.PaymentType == PaymentType.Google || _parentModel.Plan?.PaymentType == PaymentType.Apple || _parentModel.Plan?.PaymentType == PaymentType.Carnet)
+            else if (_parentModel.Plan?.PaymentType == PaymentType.Google || _parentModel.Plan?.PaymentType == PaymentType.Apple || _parentModel.Plan?.PaymentType == PaymentType.Carnet || _parentModel.IsFenneriaPayment)
             {
                 btnCancelarPlano.IsVisible = true;
                 return true;

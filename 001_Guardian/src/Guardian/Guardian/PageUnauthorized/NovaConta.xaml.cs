@@ -110,11 +110,11 @@ namespace Guardian
                 nomeUsuario.Text = _parentModel.Name.DecryptString();
 
                 if (!string.IsNullOrWhiteSpace(_parentModel.Gender))
-                    generoUsuario.SelectedItem = _parentModel.Gender;
+                    generoUsuario.SelectedItem = _parentModel.Gender.DecryptString();
 
                 if (_parentModel.BirthDay != null)
                 {
-                    var date = _parentModel.BirthDay.Value.ToString("dd/MM/yyyy");
+                    var date = _parentModel.BirthDay.Value.AddDays(-1).ToString("dd/MM/yyyy");
 
                     birthDay.SelectedItem = date.Substring(0, 2);
                     birthMonth.SelectedItem = date.Substring(3, 2);
@@ -557,9 +557,9 @@ namespace Guardian
                         sb.AppendLine(AppResources.NewAccountValidateTelephoneFullNumber);
                     }
 
-                    if (string.IsNullOrWhiteSpace(this.birthDay.SelectedItem.ToString())
-                    || string.IsNullOrWhiteSpace(this.birthMonth.SelectedItem.ToString())
-                    || string.IsNullOrWhiteSpace(this.birthYear.SelectedItem.ToString()))
+                    if (string.IsNullOrWhiteSpace(this.birthDay.SelectedItem?.ToString())
+                    || string.IsNullOrWhiteSpace(this.birthMonth.SelectedItem?.ToString())
+                    || string.IsNullOrWhiteSpace(this.birthYear.SelectedItem?.ToString()))
                     {
                         sb.AppendLine(AppResources.NewAccountDateBirth);
                     }
