@@ -706,14 +706,15 @@ namespace Guardian
                 btnAlterarPlano.IsVisible = btnCancelarPlano.IsVisible = false;
                 return true;
             }
-            else if (_parentModel.Plan?.PaymentType == PaymentType.Google || _parentModel.Plan?.PaymentType == PaymentType.Apple || _parentModel.Plan?.PaymentType == PaymentType.Carnet || _parentModel.IsFenneriaPayment)
+            else if (_parentModel.Plan?.PaymentType == PaymentType.Google || _parentModel.Plan?.PaymentType == PaymentType.Apple || _parentModel.Plan?.PaymentType == PaymentType.Carnet)
             {
                 btnCancelarPlano.IsVisible = true;
                 return true;
             }
             else if (_parentModel.Plan?.PaymentType == PaymentType.Partner)
             {
-                btnAlterarPlano.IsVisible = btnCancelarPlano.IsVisible = false;
+                btnAlterarPlano.IsVisible = false;
+                btnCancelarPlano.IsVisible = _parentModel.IsFenneriaPayment;
                 return true;
             }
 
