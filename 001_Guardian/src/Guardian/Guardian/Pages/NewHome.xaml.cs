@@ -68,5 +68,7 @@ namespace Guardian
         async void BtnInstalledApps_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new InstalledAppsHistory(_childModel._id));
 
         async void BtnLocation_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new Location(_childModel._id));
+
+        async void BtnMinhaConta_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new MinhaConta());
     }
 }
