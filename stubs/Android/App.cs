@@ -113,11 +113,21 @@ namespace Android.Content
         };
 
         public Permission CheckSelfPermission(string permission) => AndroidDevice.Check(permission);
+
+        public ContentResolver ContentResolver { get; } = new ContentResolver();
+    }
+
+    // the files a content URI names (the gallery answers file:// URIs)
+    public class ContentResolver : Java.Lang.Object
+    {
+        public System.IO.Stream OpenInputStream(Net.Uri uri) => System.IO.File.OpenRead(new System.Uri(uri.ToString()).LocalPath);
     }
 
     public class Intent : Java.Lang.Object
     {
         public const string ActionView = "android.intent.action.VIEW";
+        public const string ActionGetContent = "android.intent.action.GET_CONTENT";
+        public const string ActionChooser = "android.intent.action.CHOOSER";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
         public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
 
@@ -125,7 +135,24 @@ namespace Android.Content
         internal Type Component;
         internal readonly Dictionary<string, string> Extras = new Dictionary<string, string>();
 
-        internal Intent() { }
+        internal string MimeType;
+        internal Intent Target;
+
+        public Intent() { }
+
+        public Intent SetType(string type)
+        {
+            MimeType = type;
+            return this;
+        }
+
+        public Intent SetAction(string action)
+        {
+            Action = action;
+            return this;
+        }
+
+        public static Intent CreateChooser(Intent target, string title) => new Intent { Action = ActionChooser, Target = target };
 
         public Intent(Context packageContext, Type type) => Component = type;
 
@@ -175,11 +202,14 @@ namespace Android.App
 
         public void StartActivity(Intent intent) => AndroidDevice.Start(intent);
 
-        // the Google sign-in intent opens Google's sign-in screen (Gms.cs), whose result comes back here; others start their activity
+        // the Google sign-in intent opens Google's sign-in screen (Gms.cs), an image GET_CONTENT the gallery (Device.cs), whose
+        // results come back here; others start their activity
         public void StartActivityForResult(Intent intent, int requestCode)
         {
             if (intent.Action == Gms.Auth.Api.Auth.SignInAction)
                 AndroidDevice.Post(() => OnActivityResult(requestCode, Gms.Auth.Api.Auth.SignInScreen(out var data), data));
+            else if ((intent.Target ?? intent).Action == Intent.ActionGetContent && (intent.Target ?? intent).MimeType?.StartsWith("image/") == true)
+                AndroidDevice.PickImage(uri => OnActivityResult(requestCode, uri == null ? Result.Canceled : Result.Ok, uri == null ? null : new Intent { Data = uri }));
             else
                 StartActivity(intent);
         }

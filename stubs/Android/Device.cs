@@ -1,5 +1,5 @@
 // Stand-in for the Android device itself: its settings, the installed app's manifest, the permissions granted, the
-// running activities, and the system's screens (permission dialog, layout inflation, `open URI`).
+// running activities, and the system's screens (permission dialog, layout inflation, `open URI`, the gallery).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -120,6 +120,15 @@ namespace Android.Runtime
                 Start(new Intent { Action = Intent.ActionView, Data = new Net.Uri(uri), Component = target });
             return Task.CompletedTask;
         });
+
+        // the gallery: the user picks a picture file with `pickimage PATH`; `back` leaves it without one (null)
+        internal static async void PickImage(Action<Net.Uri> picked)
+        {
+            string path;
+            while ((path = await ConsoleScreen.Ask("pickimage", "galeria: escolha uma imagem")) != null && !File.Exists(path))
+                ConsoleScreen.Print("[galeria] não há arquivo em " + path);
+            picked(path == null ? null : new Net.Uri(new Uri(Path.GetFullPath(path)).AbsoluteUri));
+        }
 
         // runs the action after the current UI work, as Android's looper would
         internal static void Post(Action action)

@@ -348,6 +348,13 @@ sealed class Api {
     M("GET", "api/devicelog/{key}", x => J(Arr(Of("devicelog", "Key", x["key"]))));
     M("POST", "api/installedapps", x => Store("installedapps", x.B));
     M("GET", "api/installedapps/{id}", x => J(Arr(Of("installedapps", "ChildId", x["id"]).OrderByDescending(o => Dt(o, "InsertDate")))));
+    // the sites the child's browsers opened (BrowserHistoryModel, by the device's IMEI); read back by child
+    M("POST", "api/browserhistory", x => Store("browserhistory", x.B));
+    M("GET", "api/browserhistory/{id}", x => {
+      var ds = Os(Find("child", x["id"]), "Devices");
+      var imeis = ds.Select(d => S(d, "IMEI")).Concat(ds.Select(d => S(Find("device", Id(d)), "IMEI"))).Where(i => !E(i)).ToList();
+      return J(Arr(All("browserhistory").Where(h => imeis.Contains(S(h, "IMEI"))).OrderByDescending(h => Dt(h, "InsertDate"))));
+    });
     M("POST", "api/locklog", x => Store("locklog", x.B));
     M("POST", "api/log/sessionlog", x => Store("sessionlog", x.B));
 

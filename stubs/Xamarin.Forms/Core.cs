@@ -298,8 +298,11 @@ internal class ElementCollection<T> : Collection<T> where T : class
         this.owner = owner;
     }
 
+    // as Xamarin.Forms' ObservableWrapper: an element already in the collection is not added again
     protected override void InsertItem(int index, T item)
     {
+        if (Contains(item))
+            return;
         base.InsertItem(index, item);
         Adopt(item);
     }

@@ -5,7 +5,6 @@ using Guardian.PCL.Models;
 using Guardian.Resources;
 using Guardian.Shared;
 using Newtonsoft.Json;
-using PCL.Business;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Plugin.Share;

@@ -1,3 +1,5 @@
+using System.IO;
+using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
@@ -12,6 +14,7 @@ using Xamarin.Forms;
 [assembly: Dependency(typeof(Guardian.Droid.GoogleManager))]
 [assembly: Dependency(typeof(Guardian.Droid.CheckPermission))]
 [assembly: Dependency(typeof(Guardian.Droid.PlatformMethods))]
+[assembly: Dependency(typeof(Guardian.Droid.PicturePickerImplementation))]
 [assembly: ExportRenderer(typeof(Guardian.Helpers.CustomMap), typeof(Guardian.Droid.CustomRenderes.CustomMapRender))]
 [assembly: ExportRenderer(typeof(Guardian.CustomRenderes.CustomSlider), typeof(Guardian.Droid.CustomRenderes.CustomSlider))]
 
@@ -20,9 +23,16 @@ namespace Guardian.Droid
     [Activity(Label = "Guardian", MainLauncher = true, LaunchMode = LaunchMode.SingleTask)]
     public class MainActivity : global::Xamarin.Forms.Platform.Android.FormsAppCompatActivity
     {
+        public const int PickImageId = 1000;
+
+        internal static MainActivity Instance { get; private set; }
+
+        public TaskCompletionSource<Stream> PickImageTaskCompletionSource { get; set; }
+
         protected override void OnCreate(Bundle bundle)
         {
             base.OnCreate(bundle);
+            Instance = this;
             CrossCurrentActivity.Current.Init(this, bundle);
             global::Xamarin.Forms.Forms.Init(this, bundle);
             LoadApplication(new App());
@@ -39,6 +49,8 @@ namespace Guardian.Droid
             base.OnActivityResult(requestCode, resultCode, data);
             if (requestCode == 1) // MY_REQUEST_CODE_SIGN_IN (GoogleManager.Login)
                 GoogleManager.Instance.OnAuthCompleted(Auth.GoogleSignInApi.GetSignInResultFromIntent(data));
+            else if (requestCode == PickImageId)
+                PickImageTaskCompletionSource?.TrySetResult(resultCode == Result.Ok && data != null ? ContentResolver.OpenInputStream(data.Data) : null);
         }
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)

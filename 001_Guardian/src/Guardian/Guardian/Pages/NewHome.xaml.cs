@@ -56,5 +56,13 @@ namespace Guardian
             lblChild.Text = _childModel.Name.DecryptString();
             stkChild.IsVisible = true;
         }
+
+        async void BtnConfigFilho_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new ConfigFilho(_childModel._id));
+
+        async void BtnConfigUso_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new ConfigUso(_childModel._id));
+
+        async void BtnBrowserHistory_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new ConfigUso(_childModel._id, false, true));
+
+        async void BtnQRCode_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new QRCode());
     }
 }

@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace Guardian.Tutorials
+{
+    public partial class ConfigUsoTutorial : ContentPage
+    {
+        public ConfigUsoTutorial()
+        {
+            InitializeComponent();
+        }
+    }
+}
