@@ -70,5 +70,13 @@ namespace Guardian
         async void BtnLocation_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new Location(_childModel._id));
 
         async void BtnMinhaConta_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new MinhaConta());
+
+        async void BtnConfigFilho_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new ConfigFilho(_childModel._id));
+
+        async void BtnConfigUso_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new ConfigUso(_childModel._id));
+
+        async void BtnBrowserHistory_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new ConfigUso(_childModel._id, false, true));
+
+        async void BtnQRCode_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new QRCode());
     }
 }

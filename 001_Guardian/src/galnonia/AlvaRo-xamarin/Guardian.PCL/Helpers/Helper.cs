@@ -5,12 +5,16 @@ using System.Security.Cryptography;
 using System.Text;
 using Guardian.PCL.Enums;
 using Guardian.PCL.Models;
+using Guardian.Resources;
 using Guardian.Shared;
 
 namespace Guardian.Helpers
 {
     public class Helper
     {
+        // The genders a child's profile offers (stored encrypted, shown as chosen)
+        public static List<string> GetGenderList() => new List<string> { AppResources.NewAccountFeminine, AppResources.NewAccountMasculine };
+
         // The lock switch of a list of apps: on when most of them are locked
         public static bool GetIsToogledByMostApps(List<AppModel> apps) => GetIsMainToogledByMostApps(apps) ?? false;
 
