@@ -385,6 +385,11 @@ sealed class Api {
     M("DELETE", "api/notification", x => All("notification").RemoveAll(n => Id(n) == x.Str) > 0 ? Ok() : NotFound());
     M("DELETE", "api/notification/all/{id}", x => { All("notification").RemoveAll(n => S(n, "ParentId") == x["id"]); return Ok(); });
 
+    // chat: the parent's and the child's messages (Type "Parent" / "Child"); pushed to the NotificationTokens it names
+    M("POST", "api/chatmessage", x => { if (x.O["NotificationTokens"] is JsonArray { Count: > 0 }) Push(x.O); return PutId("chatmessage", x.O); });
+    M("POST", "api/chatmessage/filter", x => J(Arr(Of("chatmessage", "ChildId", S(x.O, "ChildId")).Where(m => (E(S(x.O, "Type")) || S(m, "Type") == S(x.O, "Type"))
+      && (E(S(x.O, "ParentId")) || S(m, "ParentId") == S(x.O, "ParentId")) && Dt(m, "InsertDate") > (Dt(x.O, "InsertDate") ?? DateTime.MinValue)).OrderBy(m => Dt(m, "InsertDate")))));
+
     // contact, feature feedback, rating, SOS authors
     M("POST", "api/contact", x => Store("contact", x.B));
     M("POST", "api/featurefeedback", x => PutId("featurefeedback", x.O));

@@ -5,7 +5,7 @@ namespace Guardian.Shared
         Parent,
         GoneToParentApp,
         FirebaseDeviceId,
-        NotificationToken,
+        NotificationToken = FirebaseDeviceId, // NovaConta reads the token that AppFirebaseIdService stores as FirebaseDeviceId
         LastCheckApp,
         CameraAskAgain,
         IsAlreadyCreatedDefaultTimeLimits,

@@ -56,5 +56,11 @@ namespace Guardian
             lblChild.Text = _childModel.Name.DecryptString();
             stkChild.IsVisible = true;
         }
+
+        async void BtnAlertHub_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new AlertHub(_childModel._id));
+
+        async void BtnChat_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new MainChatPage(_childModel._id));
+
+        async void BtnNotificationHub_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new NotificationHub());
     }
 }
