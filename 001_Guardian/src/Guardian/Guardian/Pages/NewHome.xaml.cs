@@ -78,5 +78,11 @@ namespace Guardian
         async void BtnBrowserHistory_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new ConfigUso(_childModel._id, false, true));
 
         async void BtnQRCode_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new QRCode());
+
+        async void BtnAlertHub_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new AlertHub(_childModel._id));
+
+        async void BtnChat_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new MainChatPage(_childModel._id));
+
+        async void BtnNotificationHub_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new NotificationHub());
     }
 }
