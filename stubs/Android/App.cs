@@ -131,6 +131,8 @@ namespace Android.Content
 
         public Net.Uri Data { get; internal set; }
 
+        public string GetStringExtra(string name) => Extras.TryGetValue(name, out var value) ? value : null;
+
         public Intent PutExtra(string name, string value)
         {
             Extras[name] = value;
@@ -168,6 +170,10 @@ namespace Android.App
         protected virtual void OnCreate(Bundle savedInstanceState) { }
 
         protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
+
+        internal void NewIntent(Intent intent) => OnNewIntent(intent);
+
+        protected virtual void OnNewIntent(Intent intent) { }
 
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
 

@@ -65,8 +65,9 @@ namespace Android.Runtime
             var running = Activities.FirstOrDefault(a => a.GetType() == intent.Component);
             if (running != null && intent.Component.GetCustomAttribute<ActivityAttribute>()?.LaunchMode == Content.PM.LaunchMode.SingleTask)
             {
-                Activities.Remove(running); // brought to the front as it is
+                Activities.Remove(running); // brought to the front as it is, the intent handed to its OnNewIntent
                 Activities.Add(running);
+                running.NewIntent(intent);
                 return;
             }
             var activity = (Activity)Activator.CreateInstance(intent.Component);

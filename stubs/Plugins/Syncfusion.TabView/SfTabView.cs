@@ -13,6 +13,7 @@ namespace Syncfusion.XForms.TabView
         ImageOnly
     }
 
+    [ContentProperty("Content")]
     public class SfTabItem : Element
     {
         View content;

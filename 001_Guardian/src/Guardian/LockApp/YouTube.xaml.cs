@@ -15,9 +15,7 @@ using Xamarin.Auth;
 using Guardian.PCL.Business;
 using Guardian.PCL.Models;
 using Guardian.Resources;
-using static Guardian.PCL.Business.UserBusiness;
 using Newtonsoft.Json;
-using Plugin.Share;
 using SessionKey = Guardian.Shared.SessionKey;
 
 namespace Guardian
@@ -226,7 +224,7 @@ namespace Guardian
                                                                      ? _accessModel.AccessToken
                                                                      : you.Access.AccessToken);
 
-            if (model == null || model.Items.Count < 1)
+            if (model?.Items == null || model.Items.Count < 1)
             {
                 await DisplayAlert(AppResources.YouTubeOps,
                                    AppResources.YouTubeUnableChilds, AppResources.AlertBtnOk);
@@ -275,7 +273,7 @@ namespace Guardian
                                                                      ? _accessModel.AccessToken
                                                                      : you.Access.AccessToken);
 
-            if (model == null || model.Items.Count < 1)
+            if (model?.Items == null || model.Items.Count < 1)
             {
                 await DisplayAlert(AppResources.YouTubeOps,
                                    AppResources.YouTubeInscriteChannels, AppResources.AlertBtnOk);

@@ -28,6 +28,20 @@ namespace Guardian.Droid
             LoadApplication(new App());
         }
 
+        // UrlSchemeInterceptor's redirect (GoTo=YouTube): once the linking completes, the app opens again on the child's YouTube page
+        protected override void OnNewIntent(Intent intent)
+        {
+            base.OnNewIntent(intent);
+            if (intent.GetStringExtra("GoTo") == "YouTube" && Guardian.Helpers.OAuth2Helper.AuthenticationState != null
+                && Xamarin.Forms.Application.Current.MainPage is NavigationPage nav && nav.CurrentPage is YouTube page)
+                Guardian.Helpers.OAuth2Helper.AuthenticationState.Completed += (s, e) =>
+                {
+                    if (!e.IsAuthenticated) return;
+                    LoadApplication(new App());
+                    (Xamarin.Forms.Application.Current.MainPage as NavigationPage)?.Navigation.PushAsync(new YouTube(page._childId));
+                };
+        }
+
         public string GetPhoneNumber()
         {
             var telephony = (TelephonyManager)GetSystemService(TelephonyService);

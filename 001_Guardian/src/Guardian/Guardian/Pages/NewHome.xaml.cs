@@ -56,5 +56,7 @@ namespace Guardian
             lblChild.Text = _childModel.Name.DecryptString();
             stkChild.IsVisible = true;
         }
+
+        async void BtnYouTube_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new YouTube(_childModel._id));
     }
 }

@@ -12,7 +12,7 @@ namespace Guardian.Droid
     [Activity(Label = "UrlSchemeInterceptor", NoHistory = true, LaunchMode = Android.Content.PM.LaunchMode.SingleTop)]
     [IntentFilter(new[] { Android.Content.Intent.ActionView },
         Categories = new[] { Android.Content.Intent.CategoryDefault, Android.Content.Intent.CategoryBrowsable },
-        DataSchemes = new[] { "com.googleusercontent.apps.YOUR_GOOGLE_CLIENT_ID" },
+        DataSchemes = new[] { "com.googleusercontent.apps.guardian-parental" },
         DataPath = "/oauth2redirect")]
 
     public class UrlSchemeInterceptor : Activity
