@@ -84,5 +84,7 @@ namespace Guardian
         async void BtnChat_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new MainChatPage(_childModel._id));
 
         async void BtnNotificationHub_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new NotificationHub());
+
+        async void BtnYouTube_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new YouTube(_childModel._id));
     }
 }
