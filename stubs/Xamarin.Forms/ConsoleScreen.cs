@@ -9,6 +9,7 @@
 //   back | answer TEXT | show | quit, and the verbs other stand-ins add (AddCommand, Ask).
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -564,11 +565,14 @@ public sealed class ConsoleScreen
 internal sealed class UiContext : SynchronizationContext
 {
     internal static readonly UiContext Instance = new UiContext();
+    int httpInFlight; // the app's HTTP calls on their way (an un-awaited load still changes the screen when it answers)
     readonly object gate = new object();
     readonly Queue<(SendOrPostCallback Callback, object State)> queue = new Queue<(SendOrPostCallback, object)>();
     int operations;
     int timerGeneration;
     Thread pumpThread;
+
+    UiContext() => DiagnosticListener.AllListeners.Subscribe(new HttpWatch());
 
     public override SynchronizationContext CreateCopy() => this;
 
@@ -653,7 +657,7 @@ internal sealed class UiContext : SynchronizationContext
                 {
                     if (queue.Count == 0)
                     {
-                        if (operations <= 0 || waitingForUser())
+                        if (operations <= 0 && httpInFlight <= 0 || waitingForUser())
                         {
                             // a short grace for continuations on their way (bounded: timers may tick forever)
                             idleSince ??= DateTime.UtcNow;
@@ -685,5 +689,31 @@ internal sealed class UiContext : SynchronizationContext
             pumpThread = null;
             SetSynchronizationContext(previous);
         }
+    }
+
+    // counts the HTTP requests between the HttpClient diagnostics' Start and Stop events
+    sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    {
+        public void OnNext(DiagnosticListener listener)
+        {
+            if (listener.Name == "HttpHandlerDiagnosticListener")
+                listener.Subscribe(this, name => name.StartsWith("System.Net.Http.HttpRequestOut"));
+        }
+
+        public void OnNext(KeyValuePair<string, object> e)
+        {
+            if (e.Key.EndsWith(".Start"))
+                Interlocked.Increment(ref Instance.httpInFlight);
+            else if (e.Key.EndsWith(".Stop"))
+                lock (Instance.gate)
+                {
+                    Instance.httpInFlight--;
+                    Monitor.PulseAll(Instance.gate);
+                }
+        }
+
+        public void OnCompleted() { }
+
+        public void OnError(Exception error) { }
     }
 }

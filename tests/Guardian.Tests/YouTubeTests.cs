@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Threading.Tasks;
 using Guardian.PCL.Business;
 using Guardian.PCL.Helpers;
@@ -43,16 +42,7 @@ public class YouTubeTests(ApiFixture api)
         return ((string)account["code"], (string)account["access_token"]);
     }
 
-    static string Link(string query, string until = "") => Until(until, "tap BtnNext", "tap BtnNext2", "tap BtnAskPermission", $"{Redirect}?{query}");
-
-    // The page loads its lists in a task that nothing awaits: the user looks again until the text shows (or 5 s went by)
-    static string Until(string text, params string[] commands)
-    {
-        var screen = Phone.Do(commands);
-        for (var i = 0; i < 50 && !screen.Contains(text); i++, Thread.Sleep(100))
-            screen = Phone.Do("show");
-        return screen;
-    }
+    static string Link(string query) => Phone.Do("tap BtnNext", "tap BtnNext2", "tap BtnAskPermission", $"{Redirect}?{query}");
 
     [Fact]
     public async Task LinkingAnAccountListsItsVideosAndChannels()
@@ -63,7 +53,7 @@ public class YouTubeTests(ApiFixture api)
         var authorize = Phone.Do("tap BtnNext", "tap BtnNext2", "tap BtnAskPermission");
         Assert.Contains($"[browser] {ApiFixture.Url}oauth/authorize?client_id=guardian-parental.apps.googleusercontent.com&redirect_uri=com.googleusercontent.apps.guardian-parental", authorize);
 
-        var videos = Until("Vídeo 1", $"{Redirect}?code={code}");
+        var videos = Phone.Do($"{Redirect}?code={code}");
         Assert.Contains("== YouTube", videos);
         Assert.Contains("[lstVideos] ListView: 1 items", videos);
         Assert.Contains("Vídeo 1 | Canal 1", videos);
@@ -78,7 +68,7 @@ public class YouTubeTests(ApiFixture api)
     {
         var code = (await Account(channels: 2, videos: 1)).Code;
         await OpenYouTube();
-        Link("code=" + code, "Vídeo 1");
+        Link("code=" + code);
 
         var video = Phone.Do("item lstVideos 0");
         Assert.Single(Regex.Matches(video, Regex.Escape("[browser] https://www.youtube.com/watch?v=v1")));
@@ -93,7 +83,7 @@ public class YouTubeTests(ApiFixture api)
         Assert.Contains("== FeatureFeedback (modal)", Phone.Do("tap \"Avaliar\""));
 
         Phone.Do("back");
-        Link("code=" + code, "Vídeo 1");
+        Link("code=" + code);
         Assert.Contains("== FeatureFeedback (modal)", Phone.Do("back"));
         Assert.Contains("== NewHome", Phone.Do("back", "item lstChildren 0", "tap btnYouTube", "back"));
     }
@@ -109,7 +99,7 @@ public class YouTubeTests(ApiFixture api)
         Assert.Contains($"ALERT: {AppResources.YouTubeOps} / {AppResources.YouTubeError}", Phone.Do("answer OK", "tap BtnAskPermission", $"{Redirect}?code=unknown"));
         Assert.Null(SessionManager.Get<YouTubeAccessModel>(SessionKey.YoutubeAccessModel));
 
-        Assert.Contains("[lstVideos] ListView: 1 items", Until("Vídeo 1", "answer OK", "tap BtnAskPermission", $"{Redirect}?code={code}"));
+        Assert.Contains("[lstVideos] ListView: 1 items", Phone.Do("answer OK", "tap BtnAskPermission", $"{Redirect}?code={code}"));
     }
 
     [Fact]
@@ -118,8 +108,8 @@ public class YouTubeTests(ApiFixture api)
         var code = (await Account(channels: 0, videos: 0)).Code;
         await OpenYouTube();
 
-        Assert.Contains($"ALERT: {AppResources.YouTubeOps} / {AppResources.YouTubeInscriteChannels}", Link("code=" + code, "ALERT"));
-        Assert.Contains($"ALERT: {AppResources.YouTubeOps} / {AppResources.YouTubeUnableChilds}", Until("ALERT", "answer OK"));
+        Assert.Contains($"ALERT: {AppResources.YouTubeOps} / {AppResources.YouTubeInscriteChannels}", Link("code=" + code));
+        Assert.Contains($"ALERT: {AppResources.YouTubeOps} / {AppResources.YouTubeUnableChilds}", Phone.Do("answer OK"));
         Assert.Contains($"[lblNoVideos] Label: {AppResources.YouTubeUnableChilds}", Phone.Do("answer OK"));
         Assert.Contains($"[lblNoChannels] Label: {AppResources.YouTubeInscriteChannels}", Phone.Do("tab 1"));
     }
@@ -136,6 +126,6 @@ public class YouTubeTests(ApiFixture api)
         Assert.Empty(SessionManager.Get<List<YouTubeModel>>(SessionKey.YoutubeListModel));
 
         await OpenYouTube(() => Stored(30));
-        Assert.Contains($"ALERT: {AppResources.YouTubeOps} / {AppResources.YouTubeInscriteChannels}", Until("ALERT", "show"));
+        Assert.Contains($"ALERT: {AppResources.YouTubeOps} / {AppResources.YouTubeInscriteChannels}", Phone.Do("show"));
     }
 }
