@@ -23,6 +23,8 @@ namespace Xamarin.Forms
         public static void Init(global::Android.App.Activity activity, global::Android.OS.Bundle bundle)
         {
             context = activity;
+            // the app's culture follows the device's locale, as on Android: this phone is a Brazilian one
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("pt-BR");
             AndroidDevice.AddOpenCommand();
         }
     }

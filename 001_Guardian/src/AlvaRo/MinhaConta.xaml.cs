@@ -55,7 +55,7 @@ namespace Guardian
                 lblEmail.Text = _parentModel.Email;
 
                 if (_parentModel.BirthDay != null)
-                    lblBirthDate.Text = _parentModel.BirthDay.Value.AddDays(-1).ToString("dd/MM/yyyy");
+                    lblBirthDate.Text = _parentModel.BirthDay.Value.AddDays(-1).ToShortDateString();
 
                 parentPicture.GestureRecognizers.Add(
                     new TapGestureRecognizer
