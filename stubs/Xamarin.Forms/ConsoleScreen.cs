@@ -449,10 +449,11 @@ public sealed class ConsoleScreen
         return list;
     }
 
-    // visible elements in tree order; a list's rows only when intoRows (the printout shows rows itself)
+    // visible elements in tree order; a list's rows only when intoRows (the printout shows rows itself).
+    // An element moved a screen's width or height away (360 x 640, a phone's) is off the screen.
     static void Walk(Element element, Action<Element> visit, bool intoRows)
     {
-        if (element is VisualElement visual && !visual.IsVisible)
+        if (element is VisualElement visual && (!visual.IsVisible || Math.Abs(visual.TranslationX) >= 360 || Math.Abs(visual.TranslationY) >= 640))
             return;
         if (!(element is Page))
             visit(element);
