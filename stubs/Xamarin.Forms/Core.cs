@@ -281,6 +281,13 @@ public abstract class Element : BindableObject
             newChild.Parent = this;
     }
 
+    // a property holding this element's one child (Content, View): the old child leaves, the new one is adopted
+    internal void SetChild(Element child, [CallerMemberName] string name = null)
+    {
+        ReplaceChild(Get<Element>(null, name), child);
+        Set(child, name);
+    }
+
     internal override void PropagateContext()
     {
         foreach (var child in LogicalChildren.ToList())

@@ -74,11 +74,7 @@ public class ContentPage : Page
     public View Content
     {
         get => Get<View>();
-        set
-        {
-            ReplaceChild(Content, value);
-            Set(value);
-        }
+        set => SetChild(value);
     }
 
     internal override IEnumerable<Element> LogicalChildren => base.LogicalChildren.Concat(One(Content));

@@ -156,11 +156,7 @@ public class ScrollView : Layout
     public View Content
     {
         get => Get<View>();
-        set
-        {
-            ReplaceChild(Content, value);
-            Set(value);
-        }
+        set => SetChild(value);
     }
 
     internal override IEnumerable<Element> LogicalChildren => One(Content);
@@ -172,11 +168,7 @@ public class Frame : Layout
     public View Content
     {
         get => Get<View>();
-        set
-        {
-            ReplaceChild(Content, value);
-            Set(value);
-        }
+        set => SetChild(value);
     }
 
     public float CornerRadius { get => Get(-1f); set => Set(value); }
@@ -413,11 +405,7 @@ public class ViewCell : Element
     public View View
     {
         get => Get<View>();
-        set
-        {
-            ReplaceChild(View, value);
-            Set(value);
-        }
+        set => SetChild(value);
     }
 
     internal override IEnumerable<Element> LogicalChildren => One(View);
