@@ -21,8 +21,7 @@ public class AlertsChatTests(ApiFixture api)
     // a parent with a child Davi whose alerts are these
     static async Task<(ParentModel, ChildModel)> Family(params string[] alerts)
     {
-        var parent = new ParentModel { Name = "Ana Souza".EncryptString(), Email = $"p{Guid.NewGuid():N}@example.com", Password = CryptData.Crypt("segredo1"), Platform = "Android" };
-        parent._id = await ParentBusiness.Save(parent);
+        var parent = await Phone.SignUp("Ana Souza");
         var child = new ChildModel { ParentId = parent._id, Name = "Davi".EncryptString(), AppLock = new AppLockModel { ActiveAlerts = alerts.ToList() } };
         await ChildBusiness.Save(child);
         return (parent, child);
@@ -32,7 +31,7 @@ public class AlertsChatTests(ApiFixture api)
     Task Notify(ParentModel parent, ChildModel child, string message) =>
         api.Send("api/notification", new { Title = "Davi", Message = message, ParentId = parent._id, ChildId = child._id, Platform = "Android", SaveInDb = true });
 
-    // the screen once it shows the text (the page loads in the background), 15 s at most
+    // the screen once it shows the text (the chat polls every 6 s), 15 s at most
     static string Until(string text, params string[] commands)
     {
         var screen = Phone.Do(commands);
@@ -48,7 +47,7 @@ public class AlertsChatTests(ApiFixture api)
         await Notify(parent, child, "Instalou Jogo X");
         Phone.Start(loggedIn: parent);
 
-        Assert.Contains("[SwImproperContent] Switch: on", Until("Switch: on", "item lstChildren 0", "tap \"Alertas\""));
+        Assert.Contains("[SwImproperContent] Switch: on", Phone.Do("item lstChildren 0", "tap \"Alertas\""));
         Assert.Contains($"[toast] {AppResources.ToastActived} 👍", Phone.Do("toggle SwInstalledApps"));
         Phone.Do("toggle SwLowBattery");
         Assert.Contains($"[toast] {AppResources.ToastInactive} 👍", Phone.Do("toggle SwImproperContent"));

@@ -13,13 +13,6 @@ namespace Guardian.Tests;
 [Collection("api")]
 public class AppStartTests(ApiFixture api)
 {
-    static async Task<ParentModel> SignUp(string name, string password = "segredo1")
-    {
-        var parent = new ParentModel { Name = name.EncryptString(), Email = $"p{Guid.NewGuid():N}@example.com", Password = CryptData.Crypt(password), Platform = "Android" };
-        parent._id = await ParentBusiness.Save(parent);
-        return parent;
-    }
-
     [Fact]
     public void FirstRunShowsScreenParentWithTheChildAppLink()
     {
@@ -31,7 +24,7 @@ public class AppStartTests(ApiFixture api)
     [Fact]
     public async Task LoginRefusesBadInputThenLandsOnFirstInstall()
     {
-        var parent = await SignUp("Lia Souza");
+        var parent = await Phone.SignUp("Lia Souza");
         Phone.Start(permissions: "", loggedIn: null);
         Phone.Do("tap btnLoginAcess");
 
@@ -45,7 +38,7 @@ public class AppStartTests(ApiFixture api)
     [Fact]
     public async Task FirstInstallAsksThePermissionsUntilGivenThenGoesHome()
     {
-        Phone.Start(permissions: "", loggedIn: await SignUp("Rui Lima"));
+        Phone.Start(permissions: "", loggedIn: await Phone.SignUp("Rui Lima"));
 
         Phone.Do("tap btnShowPermissions", "answer Permitir", "answer Negar");
         Assert.Contains("Câmera", Phone.Do("answer Permitir"));
@@ -69,7 +62,7 @@ public class AppStartTests(ApiFixture api)
     [Fact]
     public async Task GoogleLoginFindsTheParentOrIsRefused()
     {
-        var parent = await SignUp("Caio Prado");
+        var parent = await Phone.SignUp("Caio Prado");
         Environment.SetEnvironmentVariable("GUARDIAN_GOOGLE_ACCOUNT", null);
         Phone.Start();
         Assert.Contains("[toast] Houve um problema na autenticação.", Phone.Do("tap btnLoginAcess", "tap btnGoogle"));
@@ -98,7 +91,7 @@ public class AppStartTests(ApiFixture api)
     [Fact]
     public async Task NewHomeListsTheChildrenAndChoosesOne()
     {
-        var parent = await SignUp("Ana Souza");
+        var parent = await Phone.SignUp("Ana Souza");
         foreach (var name in new[] { "Davi", "Eva" })
             await ChildBusiness.Save(new ChildModel { ParentId = parent._id, Name = name.EncryptString() });
 

@@ -15,13 +15,6 @@ namespace Guardian.Tests;
 [Collection("api")]
 public class PairingTests(ApiFixture api)
 {
-    static async Task<ParentModel> SignUp(ParentPlanModel plan = null)
-    {
-        var parent = new ParentModel { Name = "Ana Lima".EncryptString(), Email = $"p{Guid.NewGuid():N}@example.com", Password = CryptData.Crypt("segredo1"), Plan = plan };
-        parent._id = await ParentBusiness.Save(parent);
-        return parent;
-    }
-
     // the child's phone registers itself as the child app does: its IMEI, the 6-character code it shows, its apps
     async Task<(string Id, string Code)> ChildPhone(params (string Name, string Package, string Category)[] apps)
     {
@@ -55,7 +48,7 @@ public class PairingTests(ApiFixture api)
     [Fact]
     public async Task ScanPairsANewChildWithAPhotoThenTheFirstSetupLocksTheUninstall()
     {
-        var parent = await SignUp();
+        var parent = await Phone.SignUp("Ana Lima");
         var (id, code) = await ChildPhone(("Guardian", "com.example.child", "UninstallLock"));
         var photo = Photo(0x89, 0x50, 0x4E, 0x47, 1, 2);
         Phone.Start(loggedIn: parent);
@@ -80,7 +73,7 @@ public class PairingTests(ApiFixture api)
     [Fact]
     public async Task TypedCodeAddsADeviceToTheChildAfterEmptyAndUnknownCodes()
     {
-        var parent = await SignUp();
+        var parent = await Phone.SignUp("Ana Lima");
         var child = await Child(parent, (await ChildPhone()).Id);
         var (id, code) = await ChildPhone(("TikTok", "com.zhiliaoapp.musically", "Installed"));
         Phone.Start(loggedIn: parent);
@@ -103,7 +96,7 @@ public class PairingTests(ApiFixture api)
     [Fact]
     public async Task QRCodeAsksForTheCameraSharesTheLinkAndFallsBackToTheTypedCode()
     {
-        Phone.Start(permissions: NoCamera, loggedIn: await SignUp());
+        Phone.Start(permissions: NoCamera, loggedIn: await Phone.SignUp("Ana Lima"));
         for (var i = 0; i < 3; i++)
             Phone.Do("tap btnShowPermissions", "answer Negar", "answer OK"); // the camera refused at the first run
 
@@ -118,7 +111,7 @@ public class PairingTests(ApiFixture api)
     [Fact]
     public async Task ConfigFilhoRenamesThenDeletesADevice()
     {
-        var parent = await SignUp();
+        var parent = await Phone.SignUp("Ana Lima");
         var (phone, tablet) = ((await ChildPhone()).Id, (await ChildPhone()).Id);
         await DeviceBusiness.UpdateModelById(new DeviceModel { _id = phone, Model = "Celular" });
         var child = await Child(parent, phone, tablet);
@@ -138,7 +131,7 @@ public class PairingTests(ApiFixture api)
     [Fact]
     public async Task ConfigFilhoEditsTheChildAndItsPhotoThenDeletesIt()
     {
-        var parent = await SignUp();
+        var parent = await Phone.SignUp("Ana Lima");
         var child = await Child(parent, (await ChildPhone()).Id);
         var photo = Photo(7, 7, 7);
         Phone.Start(loggedIn: parent);
@@ -157,7 +150,7 @@ public class PairingTests(ApiFixture api)
     [Fact]
     public async Task ConfigUsoLocksTwoAppsAndTheUninstallLock()
     {
-        var parent = await SignUp();
+        var parent = await Phone.SignUp("Ana Lima");
         var (id, _) = await ChildPhone(("TikTok", "com.zhiliaoapp.musically", "Installed"), ("Jogo", "com.example.game", "Installed"),
             ("Chrome", "com.android.chrome", "Browser"), ("Guardian", "com.example.child", "UninstallLock"));
         var child = await Child(parent, id);
@@ -176,7 +169,7 @@ public class PairingTests(ApiFixture api)
     [Fact]
     public async Task WithoutAPlanTheTabsAndTheDeviceCountAreGated()
     {
-        var parent = await SignUp(new ParentPlanModel { Type = "Premium", Status = "Active", DeviceLimit = 2, ExpirationDate = DateTime.Today.AddDays(-3) });
+        var parent = await Phone.SignUp("Ana Lima", new ParentPlanModel { Type = "Premium", Status = "Active", DeviceLimit = 2, ExpirationDate = DateTime.Today.AddDays(-3) });
         await Child(parent, (await ChildPhone(("YouTube", "com.google.android.youtube", "Favorite"))).Id);
         var (_, code) = await ChildPhone();
         Phone.Start(loggedIn: parent);
@@ -196,7 +189,7 @@ public class PairingTests(ApiFixture api)
     [Fact]
     public async Task BrowserHistoryListsTheChildsSitesByDay()
     {
-        var parent = await SignUp();
+        var parent = await Phone.SignUp("Ana Lima");
         var (id, code) = await ChildPhone(("Chrome", "com.android.chrome", "Browser"));
         await Child(parent, id);
         var now = DateTime.UtcNow;

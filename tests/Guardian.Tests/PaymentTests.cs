@@ -18,8 +18,7 @@ public class PaymentTests(ApiFixture api)
 
     static async Task<ParentModel> LoggedIn(string name)
     {
-        var parent = new ParentModel { Name = name.EncryptString(), Email = $"p{Guid.NewGuid():N}@example.com", Password = CryptData.Crypt("segredo1"), Platform = "Android" };
-        parent._id = await ParentBusiness.Save(parent);
+        var parent = await Phone.SignUp(name);
         Phone.Start(loggedIn: parent);
         return parent;
     }

@@ -1,8 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Android.App;
 using Guardian.Droid;
+using Guardian.PCL.Business;
+using Guardian.PCL.Helpers;
 using Guardian.PCL.Models;
 using Guardian.Shared;
 using Xamarin.Forms;
@@ -29,6 +32,14 @@ static class Phone
         Environment.SetEnvironmentVariable("GUARDIAN_PERMISSIONS", permissions);
         ConsoleScreen.Current.Invoke(() => new Instrumentation().CallActivityOnCreate(new MainActivity(), null));
         return Do("show");
+    }
+
+    // A parent signed up in the API as the app signs one up (name encrypted, password "segredo1" hashed), with the plan if given
+    public static async Task<ParentModel> SignUp(string name, ParentPlanModel plan = null)
+    {
+        var parent = new ParentModel { Name = name.EncryptString(), Email = $"p{Guid.NewGuid():N}@example.com", Password = CryptData.Crypt("segredo1"), Platform = "Android", Plan = plan };
+        parent._id = await ParentBusiness.Save(parent);
+        return parent;
     }
 
     // Runs the commands one after the other; the screen printed after the last

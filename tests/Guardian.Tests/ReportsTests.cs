@@ -28,13 +28,6 @@ public class ReportsTests(ApiFixture api)
     // two days of use: yesterday 3h (Segunda), today 2h (Terça)
     static readonly object[] TwoDays = { App("YouTube", 60, 150, 150), App("WhatsApp", 30, 60, 60), App("Roblox", 20, 60, 60), App("Chrome", 10, 30, 30) };
 
-    static async Task<ParentModel> Parent(ParentPlanModel plan = null)
-    {
-        var parent = new ParentModel { Name = "Ana".EncryptString(), Email = $"r{Guid.NewGuid():N}@example.com", Password = CryptData.Crypt("segredo1"), Platform = "Android", Plan = plan };
-        parent._id = await ParentBusiness.Save(parent);
-        return parent;
-    }
-
     // the child's phone registers itself with its apps and, if given, its position; the parent names it
     async Task<DeviceModel> ChildPhone(string model, object[] apps = null, double? latitude = null, double longitude = 0)
     {
@@ -58,7 +51,7 @@ public class ReportsTests(ApiFixture api)
 
     async Task<ParentModel> ParentOfDaviWithTwoDays()
     {
-        var parent = await Parent();
+        var parent = await Phone.SignUp("Ana");
         var phone = await ChildPhone("Celular do Davi", TwoDays);
         await api.Send("api/device/report", new
         {
@@ -127,7 +120,7 @@ public class ReportsTests(ApiFixture api)
     [Fact]
     public async Task ReportsOfAChildWhosePhoneSentNothingSayWhy()
     {
-        var parent = await Parent();
+        var parent = await Phone.SignUp("Ana");
         await Child(parent, "Eva", await ChildPhone("Tablet da Eva"));
         await Child(parent, "Gil");
         await Child(parent, "Ivo", await ChildPhone("Celular do Ivo", new[] { App("YouTube", 0, 40, 40) }));
@@ -165,7 +158,7 @@ public class ReportsTests(ApiFixture api)
     [Fact]
     public async Task InstalledAppsHistoryListsInstallsAndRemovalsThenOpensGooglePlay()
     {
-        var parent = await Parent();
+        var parent = await Phone.SignUp("Ana");
         var davi = await Child(parent, "Davi", await ChildPhone("Celular do Davi"));
         await Child(parent, "Eva");
         await api.Send("api/installedapps", new[]
@@ -189,7 +182,7 @@ public class ReportsTests(ApiFixture api)
     [Fact]
     public async Task MapShowsTheChildrensLastLocationsWarnsOnceADayOfAChildWithoutPhoneAndSavesTheInterval()
     {
-        var parent = await Parent();
+        var parent = await Phone.SignUp("Ana");
         var davi = await Child(parent, "Davi", await ChildPhone("Celular", latitude: -23.5), await ChildPhone("Tablet", latitude: -22.5));
         await Child(parent, "Eva");
         Phone.Start(loggedIn: parent);

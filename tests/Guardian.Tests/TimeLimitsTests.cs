@@ -24,8 +24,7 @@ public class TimeLimitsTests
     // a parent whose child has a device with a few apps, as the child's phone reports them
     static async Task<(ParentModel Parent, string ChildId)> ParentWithChild(ParentPlanModel plan = null)
     {
-        var parent = new ParentModel { Name = "Ana".EncryptString(), Email = $"t{Guid.NewGuid():N}@example.com", Password = CryptData.Crypt("segredo1"), Platform = "Android", Plan = plan };
-        parent._id = await ParentBusiness.Save(parent);
+        var parent = await Phone.SignUp("Ana", plan);
         var device = new DeviceModel { IMEI = Guid.NewGuid().ToString("N"), Apps = new List<AppModel> {
             new AppModel { Name = "WhatsApp", PackageName = "com.whatsapp", Category = AppCategory.Favorite },
             new AppModel { Name = "YouTube", PackageName = "com.google.android.youtube", Category = AppCategory.Favorite },
