@@ -25,14 +25,11 @@ namespace Guardian.Droid
     {
         public const int PickImageId = 1000;
 
-        internal static MainActivity Instance { get; private set; }
-
         public TaskCompletionSource<Stream> PickImageTaskCompletionSource { get; set; }
 
         protected override void OnCreate(Bundle bundle)
         {
             base.OnCreate(bundle);
-            Instance = this;
             CrossCurrentActivity.Current.Init(this, bundle);
             global::Xamarin.Forms.Forms.Init(this, bundle);
             LoadApplication(new App());

@@ -14,10 +14,11 @@ namespace Guardian.Droid
             intent.SetType("image/*");
             intent.SetAction(Intent.ActionGetContent);
 
-            MainActivity.Instance.PickImageTaskCompletionSource = new TaskCompletionSource<Stream>();
-            MainActivity.Instance.StartActivityForResult(Intent.CreateChooser(intent, "Selecione uma foto"), MainActivity.PickImageId);
+            var activity = (MainActivity)Xamarin.Forms.Forms.Context;
+            activity.PickImageTaskCompletionSource = new TaskCompletionSource<Stream>();
+            activity.StartActivityForResult(Intent.CreateChooser(intent, "Selecione uma foto"), MainActivity.PickImageId);
 
-            return MainActivity.Instance.PickImageTaskCompletionSource.Task;
+            return activity.PickImageTaskCompletionSource.Task;
         }
     }
 }
