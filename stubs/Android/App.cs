@@ -90,7 +90,11 @@ namespace Android.Content.Res
 
     public class ColorStateList : Java.Lang.Object
     {
-        public static ColorStateList ValueOf(Graphics.Color color) => new ColorStateList();
+        Graphics.Color color;
+
+        public static ColorStateList ValueOf(Graphics.Color color) => new ColorStateList { color = color };
+
+        public override string ToString() => color.ToString();
     }
 }
 

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
@@ -24,6 +25,8 @@ namespace Android.Runtime
         //   commas (android.permission.CAMERA,...) or "all" (every one the manifest asks for); default none.
         // GUARDIAN_GOOGLE_ACCOUNT: the phone's Google account, "Name <email>" or "email"; default none (sign-in fails).
         // GUARDIAN_PHONE_NUMBER: the SIM's line number; default empty (as many SIMs answer).
+        // GUARDIAN_DATA: the phone's storage folder (the MonkeyCache barrel's too), where Android keeps the permissions
+        //   granted and Firebase its token across starts; default guardian-phone under the temp folder.
         static string Setting(string name) => Environment.GetEnvironmentVariable(name) ?? "";
         internal static string GoogleAccount => Setting("GUARDIAN_GOOGLE_ACCOUNT");
         internal static string PhoneNumber => Setting("GUARDIAN_PHONE_NUMBER");
@@ -39,18 +42,37 @@ namespace Android.Runtime
         internal static readonly List<Activity> Activities = new List<Activity>();
         internal static Assembly App; // the installed app: the assembly of its launcher activity
         static HashSet<string> granted = new HashSet<string>();
-        static bool tokenSent;
+        static bool tokenMade;
 
-        // the phone starts the app afresh: no activity runs yet; the setting's permissions are granted (only ones the
-        // manifest asks for can be, as on Android)
+        static string Kept(string name)
+        {
+            var folder = Setting("GUARDIAN_DATA").Trim() is var data && data != "" ? data : Path.Combine(Path.GetTempPath(), "guardian-phone");
+            Directory.CreateDirectory(folder);
+            return Path.Combine(folder, name);
+        }
+
+        static string GrantsFile => Kept("android-permissions.txt");
+        internal static string FirebaseToken => File.Exists(Kept("firebase-token.txt")) ? File.ReadAllText(Kept("firebase-token.txt")) : null;
+
+        // the phone starts the app afresh: no activity runs yet; the permissions granted before are kept, and the setting's
+        // are granted (only ones the manifest asks for can be, as on Android); Firebase makes the app's token if it has none
         internal static void Boot(Activity launcher, OS.Bundle bundle)
         {
             App = launcher.GetType().Assembly;
             Activities.Clear();
-            tokenSent = false;
             var setting = Setting("GUARDIAN_PERMISSIONS");
-            granted = new HashSet<string>(Declared.Where(p => setting.Trim() == "all" || setting.Split(',').Select(s => s.Trim()).Contains(p)));
+            granted = new HashSet<string>(File.Exists(GrantsFile) ? File.ReadAllLines(GrantsFile) : new string[0]);
+            Grant(Declared.Where(p => setting.Trim() == "all" || setting.Split(',').Select(s => s.Trim()).Contains(p)));
+            tokenMade = FirebaseToken == null;
+            if (tokenMade)
+                File.WriteAllText(Kept("firebase-token.txt"), Convert.ToHexString(RandomNumberGenerator.GetBytes(32)).ToLowerInvariant());
             Create(launcher, bundle);
+        }
+
+        static void Grant(IEnumerable<string> permissions)
+        {
+            granted.UnionWith(permissions);
+            File.WriteAllLines(GrantsFile, granted);
         }
 
         internal static void Create(Activity activity, OS.Bundle bundle)
@@ -94,17 +116,17 @@ namespace Android.Runtime
             {
                 var page = Xamarin.Forms.Application.Current?.MainPage;
                 if (page != null && await page.DisplayAlert($"Permitir que o {label} {group.Key}?", string.Join(", ", group), "Permitir", "Negar"))
-                    granted.UnionWith(group);
+                    Grant(group);
             }
             activity.OnRequestPermissionsResult(requestCode, permissions, permissions.Select(Check).ToArray());
         }
 
-        // once the Forms app is loaded, Firebase hands the app's instance-id service ([Service]) its token
+        // once the Forms app is loaded, Firebase tells the app's instance-id service ([Service]) of a token it has made
         internal static void AppLoaded()
         {
-            if (tokenSent)
+            if (!tokenMade)
                 return;
-            tokenSent = true;
+            tokenMade = false;
             foreach (var type in App.GetTypes().Where(t => typeof(FirebaseInstanceIdService).IsAssignableFrom(t) && t.IsDefined(typeof(ServiceAttribute))))
                 ((FirebaseInstanceIdService)Activator.CreateInstance(type)).OnTokenRefresh();
         }

@@ -1,7 +1,9 @@
 // Stand-in for Google Play services (Xamarin.GooglePlayServices.Auth/Base/Maps: Android.Gms.*) and Firebase
 // (Xamarin.Firebase.Iid: Firebase.Iid). Google's sign-in screen returns the phone's account (setting
-// GUARDIAN_GOOGLE_ACCOUNT, Device.cs), else a failed result; Firebase issues one random token per run. Maps are visual.
+// GUARDIAN_GOOGLE_ACCOUNT, Device.cs), else a failed result; Firebase's token is made once and kept on the phone (Device.cs).
+// The map keeps its markers; `item MAP N` taps marker N, which opens its info window (shown under the map's line).
 using System;
+using System.Collections.Generic;
 using System.Numerics;
 using System.Security.Cryptography;
 using System.Text;
@@ -151,7 +153,31 @@ namespace Android.Gms.Maps
 
     public class GoogleMap : Java.Lang.Object
     {
-        public void SetInfoWindowAdapter(IInfoWindowAdapter adapter) { }
+        IInfoWindowAdapter adapter;
+        internal readonly List<Marker> Markers = new List<Marker>();
+        internal string InfoWindow; // the texts of the info window open, if one is
+
+        public void SetInfoWindowAdapter(IInfoWindowAdapter adapter) => this.adapter = adapter;
+
+        internal Marker AddMarker(MarkerOptions options)
+        {
+            var marker = new Marker { Position = options.Position, Title = options.Title, Snippet = options.Snippet };
+            Markers.Add(marker);
+            return marker;
+        }
+
+        internal void Clear()
+        {
+            Markers.Clear();
+            InfoWindow = null;
+        }
+
+        // a tap on a marker opens its info window: the adapter's window, else its contents, else the marker's title and snippet
+        internal void TapMarker(Marker marker)
+        {
+            var view = adapter?.GetInfoWindow(marker) ?? adapter?.GetInfoContents(marker);
+            InfoWindow = string.Join(" | ", view?.Texts ?? new[] { marker.Title, marker.Snippet });
+        }
 
         public interface IInfoWindowAdapter
         {
@@ -165,6 +191,16 @@ namespace Android.Gms.Maps
         readonly GoogleMap map = new GoogleMap();
 
         public void GetMapAsync(IOnMapReadyCallback callback) => AndroidDevice.Post(() => callback.OnMapReady(map));
+
+        internal override string ScreenText => map.InfoWindow == null ? null : "\n[info window] " + map.InfoWindow;
+
+        internal override bool ScreenCommand(string verb, string argument)
+        {
+            if (verb != "item" || !int.TryParse(argument, out var index) || index < 0 || index >= map.Markers.Count)
+                return false;
+            map.TapMarker(map.Markers[index]);
+            return true;
+        }
     }
 }
 
@@ -172,18 +208,38 @@ namespace Android.Gms.Maps.Model
 {
     public class LatLng : Java.Lang.Object
     {
-        public LatLng(double latitude, double longitude) { }
+        internal readonly double Latitude, Longitude;
+
+        public LatLng(double latitude, double longitude) => (Latitude, Longitude) = (latitude, longitude);
     }
 
     public class MarkerOptions : Java.Lang.Object
     {
-        public MarkerOptions SetPosition(LatLng latlng) => this;
-        public MarkerOptions SetTitle(string title) => this;
-        public MarkerOptions SetSnippet(string snippet) => this;
+        internal LatLng Position;
+        internal string Title, Snippet;
+
+        public MarkerOptions SetPosition(LatLng latlng)
+        {
+            Position = latlng;
+            return this;
+        }
+
+        public MarkerOptions SetTitle(string title)
+        {
+            Title = title;
+            return this;
+        }
+
+        public MarkerOptions SetSnippet(string snippet)
+        {
+            Snippet = snippet;
+            return this;
+        }
     }
 
     public class Marker : Java.Lang.Object
     {
+        internal LatLng Position { get; set; }
         public string Title { get; internal set; }
         public string Snippet { get; internal set; }
     }
@@ -200,7 +256,6 @@ namespace Firebase.Iid
     {
         public static FirebaseInstanceId Instance { get; } = new FirebaseInstanceId();
 
-        // issued when the app starts, the same for the whole run
-        public string Token { get; } = Convert.ToHexString(RandomNumberGenerator.GetBytes(32)).ToLowerInvariant();
+        public string Token => AndroidDevice.FirebaseToken;
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for Mono.Android's Android.Views, Android.Widget and Android.Graphics(.Drawables): views found by id,
-// the layout inflater, toasts (printed on the console screen as `[toast] text`), the seek bar and its drawables.
+// the layout inflater, toasts (printed on the console screen as `[toast] text`), the seek bar and its drawables (the
+// colours set on them show on the slider's line as #RRGGBB).
 using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
@@ -23,6 +24,11 @@ namespace Android.Views
 
         internal virtual View Find(int id) => Id == id ? this : null;
 
+        // what the view shows as text, in order; and, on the console screen, beyond its element and the commands it takes
+        internal virtual IEnumerable<string> Texts => Enumerable.Empty<string>();
+        internal virtual string ScreenText => null;
+        internal virtual bool ScreenCommand(string verb, string argument) => false;
+
         protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom) { }
     }
 
@@ -31,6 +37,8 @@ namespace Android.Views
         internal readonly List<View> Children = new List<View>();
 
         internal override View Find(int id) => base.Find(id) ?? Children.Select(c => c.Find(id)).FirstOrDefault(v => v != null);
+
+        internal override IEnumerable<string> Texts => Children.SelectMany(c => c.Texts);
     }
 
     public class LayoutInflater : Java.Lang.Object
@@ -57,6 +65,8 @@ namespace Android.Widget
     public class TextView : View
     {
         public string Text { get; set; }
+
+        internal override IEnumerable<string> Texts => new[] { Text };
     }
 
     public class SeekBar : View
@@ -68,6 +78,9 @@ namespace Android.Widget
         public PorterDuff.Mode ProgressBackgroundTintMode { get; set; }
 
         public void SetThumb(Drawable thumb) => Thumb = thumb;
+
+        internal override string ScreenText => Thumb.Filter == null && ProgressTintList == null && ProgressBackgroundTintList == null ? null
+            : $"(thumb {Thumb.Filter}, progress {ProgressTintList}, background {ProgressBackgroundTintList})";
     }
 }
 
@@ -76,6 +89,8 @@ namespace Android.Graphics
     public struct Color
     {
         internal int Argb;
+
+        public override string ToString() => $"#{Argb & 0xFFFFFF:X6}";
     }
 
     public class PorterDuff : Java.Lang.Object
@@ -105,6 +120,8 @@ namespace Android.Graphics.Drawables
             Bounds.Bottom = bottom;
         }
 
-        public void SetColorFilter(Color color, PorterDuff.Mode mode) { }
+        internal Color? Filter { get; private set; }
+
+        public void SetColorFilter(Color color, PorterDuff.Mode mode) => Filter = color;
     }
 }

@@ -348,7 +348,7 @@ sealed class Api {
     M("POST", "api/devicelog", x => Store("devicelog", x.B));
     M("GET", "api/devicelog/{key}", x => J(Arr(Of("devicelog", "Key", x["key"]))));
     M("POST", "api/installedapps", x => Store("installedapps", x.B));
-    M("GET", "api/installedapps/{id}", x => J(Arr(Of("installedapps", "ChildId", x["id"]).OrderByDescending(o => Dt(o, "InsertDate")))));
+    M("GET", "api/installedapps/{id}", x => J(Arr(Of("installedapps", "ChildId", x["id"]).OrderBy(o => Dt(o, "InsertDate")))));
     // the sites the child's browsers opened (BrowserHistoryModel, by the device's IMEI); read back by child
     M("POST", "api/browserhistory", x => Store("browserhistory", x.B));
     M("GET", "api/browserhistory/{id}", x => {

@@ -1,6 +1,7 @@
-// Stand-in for Xamarin.Forms (the real library can't be had here): the console screen takes the place of the
-// Android renderers. It prints the page on top, and a user's commands act on its elements on one UI thread: a
-// SynchronizationContext whose queue the screen pumps until the app is idle (or waits for the user), 20 s at most.
+// Stand-in for Xamarin.Forms (the real library can't be had here): the console screen draws the elements in place of
+// the Android renderers (those the app exports are made by the platform, and add what their native views show). It
+// prints the page on top, and a user's commands act on its elements on one UI thread: a SynchronizationContext whose
+// queue the screen pumps until the app is idle (or waits for the user), 20 s at most.
 // Printout: "== Page "Title" ==", "tabs: ...", one "[x:Name] Type: text" line per visible element (list rows as
 // "  N: texts"), "[toolbar] text", "ALERT: title / message / [buttons]", "WAITING: ...", then "device:" lines.
 // Commands (TARGET = x:Name or "visible text", #N picks the N-th match; numbers are 0-based):
@@ -14,6 +15,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -35,6 +37,15 @@ public interface IScreenElement
     bool ScreenCommand(string verb, string argument);
 }
 
+// the native view that the platform (stubs/Android) renders an element with: what it shows beyond the element, added
+// to the element's line (what follows a line break prints on lines of its own), and the commands it takes first
+public interface IScreenRenderer
+{
+    string ScreenText { get; }
+
+    bool ScreenCommand(string verb, string argument);
+}
+
 public sealed class ConsoleScreen
 {
     static readonly TimeSpan IdleLimit = TimeSpan.FromSeconds(20);
@@ -43,6 +54,8 @@ public sealed class ConsoleScreen
     static readonly List<Question> Questions = new List<Question>();
     static readonly Dictionary<string, Func<string, Task>> Commands = new Dictionary<string, Func<string, Task>>(StringComparer.OrdinalIgnoreCase);
     static readonly string[] Targeted = { "tap", "type", "enter", "toggle", "pick", "item", "slide", "date", "time" };
+    static readonly ConditionalWeakTable<VisualElement, IScreenRenderer> Renderers = new ConditionalWeakTable<VisualElement, IScreenRenderer>();
+    static Func<VisualElement, IScreenRenderer> platform;
     static ConsoleScreen current;
     static volatile int pendingQuestions;
     List<string> messages = new List<string>();
@@ -76,6 +89,9 @@ public sealed class ConsoleScreen
     }
 
     public static void RunOnUiThread(Action action) => Device.BeginInvokeOnMainThread(action);
+
+    // the platform: makes the renderer of an element (null if it has none) when the screen first shows the element
+    public static void UseRenderers(Func<VisualElement, IScreenRenderer> createRenderer) => platform = createRenderer;
 
     // waits for the user's `verb ARG` (the camera's scan, the gallery's pick); the app counts as idle meanwhile;
     // `back` answers null
@@ -120,7 +136,7 @@ public sealed class ConsoleScreen
     public void Invoke(Action action)
     {
         UiContext.Instance.Post(_ => action(), null);
-        UiContext.Instance.Pump(() => pendingQuestions > 0, IdleLimit);
+        UiContext.Instance.Pump(() => pendingQuestions > 0, IdleLimit, MakeRenderers);
     }
 
     // one command: runs on the UI thread, waits until idle, returns the printout
@@ -128,7 +144,7 @@ public sealed class ConsoleScreen
     {
         messages = new List<string>();
         UiContext.Instance.Post(_ => Command((commandLine ?? "").Trim()), null);
-        if (!UiContext.Instance.Pump(() => pendingQuestions > 0, IdleLimit))
+        if (!UiContext.Instance.Pump(() => pendingQuestions > 0, IdleLimit, MakeRenderers))
             messages.Add($"(still busy after {IdleLimit.TotalSeconds:0} s)");
         return Render();
     }
@@ -233,7 +249,7 @@ public sealed class ConsoleScreen
             return;
         var name = element.StyleId ?? "\"" + VisibleText(element) + "\"";
         var argument = Unquote(rawArgument);
-        if (element is IScreenElement custom && custom.ScreenCommand(verb, argument))
+        if (element is IScreenElement custom && custom.ScreenCommand(verb, argument) || RendererOf(element)?.ScreenCommand(verb, argument) == true)
             return;
         if (element is VisualElement visual && !visual.IsEnabled)
         {
@@ -465,6 +481,27 @@ public sealed class ConsoleScreen
                 Walk(child, visit, intoRows);
     }
 
+    // ---- renderers ----
+
+    static IScreenRenderer RendererOf(Element element) => element is VisualElement visual && Renderers.TryGetValue(visual, out var renderer) ? renderer : null;
+
+    // on the UI thread once the app is idle: the renderers of the elements shown that have none yet; true if any was made
+    static bool MakeRenderers()
+    {
+        var made = false;
+        if (platform == null)
+            return false;
+        foreach (var element in VisibleElements().OfType<VisualElement>().ToList())
+        {
+            if (Renderers.TryGetValue(element, out _))
+                continue;
+            Renderers.Add(element, null); // once: a renderer that throws is not made again
+            Renderers.AddOrUpdate(element, platform(element));
+            made |= RendererOf(element) != null;
+        }
+        return made;
+    }
+
     // ---- printout ----
 
     string Render()
@@ -500,6 +537,8 @@ public sealed class ConsoleScreen
         var text = Text(element);
         if (text != null)
             output.AppendLine(text);
+        foreach (var line in RendererOf(element)?.ScreenText?.Split('\n').Skip(1) ?? Enumerable.Empty<string>())
+            output.AppendLine("  " + line);
         var rows = (element as ListView)?.Rows;
         for (var i = 0; i < rows?.Count; i++)
         {
@@ -539,6 +578,9 @@ public sealed class ConsoleScreen
             ListView list => list.Rows.Count + " items",
             _ => null
         };
+        var native = RendererOf(element)?.ScreenText?.Split('\n')[0];
+        if (!string.IsNullOrEmpty(native))
+            text = (text == null ? "" : text + " ") + native;
         var view = element as View;
         if (view?.GestureRecognizers.Count > 0)
             text = (text == null ? "" : text + " ") + "(tap)";
@@ -641,14 +683,15 @@ internal sealed class UiContext : SynchronizationContext
     }
 
     // runs posted work on this thread until nothing is queued and no async void work is left (or the user is
-    // being asked something); false if that took longer than the limit
-    internal bool Pump(Func<bool> waitingForUser, TimeSpan limit)
+    // being asked something), and then whenIdle has nothing more to do; false if that took longer than the limit
+    internal bool Pump(Func<bool> waitingForUser, TimeSpan limit, Func<bool> whenIdle)
     {
         var previous = Current;
         SetSynchronizationContext(this);
         pumpThread = Thread.CurrentThread;
         var deadline = DateTime.UtcNow + limit;
         DateTime? idleSince = null;
+        var done = false;
         try
         {
             while (true)
@@ -658,20 +701,24 @@ internal sealed class UiContext : SynchronizationContext
                 {
                     if (queue.Count == 0)
                     {
+                        var idle = false;
                         if (operations <= 0 && httpInFlight <= 0 || waitingForUser())
                         {
                             // a short grace for continuations on their way (bounded: timers may tick forever)
                             idleSince ??= DateTime.UtcNow;
-                            if (DateTime.UtcNow - idleSince > TimeSpan.FromMilliseconds(250) || !Monitor.Wait(gate, 30) && queue.Count == 0)
-                                return true;
+                            idle = DateTime.UtcNow - idleSince > TimeSpan.FromMilliseconds(250) || !Monitor.Wait(gate, 30) && queue.Count == 0;
                         }
                         else if (DateTime.UtcNow > deadline)
                             return false;
                         else
                             Monitor.Wait(gate, 100);
-                        continue;
+                        if (!idle)
+                            continue;
+                        // idle: the work that whenIdle starts runs too
+                        item = (_ => (done, idleSince) = (!whenIdle(), null), null);
                     }
-                    item = queue.Dequeue();
+                    else
+                        item = queue.Dequeue();
                 }
                 try
                 {
@@ -681,6 +728,8 @@ internal sealed class UiContext : SynchronizationContext
                 {
                     ConsoleScreen.Print(ConsoleScreen.Describe(exception));
                 }
+                if (done)
+                    return true;
                 if (DateTime.UtcNow > deadline)
                     return false;
             }

@@ -68,10 +68,11 @@ public abstract class BindableObject : INotifyPropertyChanged
         if (Equals(old, value))
             return;
         values[name] = value;
-        OnValueChanged(name, old, value);
-        OnPropertyChanged(name);
+        // as in Xamarin.Forms, a two-way binding writes the value back to its source before the property's event
         if (bindings != null && bindings.TryGetValue(name, out var binding))
             binding.PushBack(value);
+        OnValueChanged(name, old, value);
+        OnPropertyChanged(name);
     }
 
     // back to the property's default (a binding whose source or path gives nothing)

@@ -434,8 +434,16 @@ public sealed class DependencyAttribute : Attribute
     internal Type Implementor { get; }
 }
 
+// the renderer (target) that the platform makes for elements of a type (handler), read by Internals.Registrar
 [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
 public sealed class ExportRendererAttribute : Attribute
 {
-    public ExportRendererAttribute(Type handler, Type target) { }
+    public ExportRendererAttribute(Type handler, Type target)
+    {
+        Handler = handler;
+        Target = target;
+    }
+
+    internal Type Handler { get; }
+    internal Type Target { get; }
 }

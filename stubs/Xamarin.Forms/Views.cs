@@ -414,6 +414,7 @@ public class ViewCell : Element
 public class ListView : View
 {
     List<(object Item, Element Row)> rows;
+    bool rowsPosted;
 
     public IEnumerable ItemsSource { get => Get<IEnumerable>(); set => Set(value); }
     public DataTemplate ItemTemplate { get => Get<DataTemplate>(); set => Set(value); }
@@ -433,18 +434,23 @@ public class ListView : View
                 newCollection.CollectionChanged += ItemsChanged;
         }
         if (name == nameof(ItemsSource) || name == nameof(ItemTemplate))
-            rows = null;
+            MakeRows();
     }
 
-    void ItemsChanged(object sender, NotifyCollectionChangedEventArgs e) => rows = null;
+    void ItemsChanged(object sender, NotifyCollectionChangedEventArgs e) => MakeRows();
 
-    // the rows as the screen shows them: each item through ItemTemplate (a cell whose BindingContext is the item)
-    internal List<(object Item, Element Row)> Rows
+    // the rows as the screen shows them: each item through ItemTemplate (a cell whose BindingContext is the item),
+    // made on the UI thread once the items have changed, so that the screen waits for what their bindings start
+    internal List<(object Item, Element Row)> Rows => rows ?? new List<(object, Element)>();
+
+    void MakeRows()
     {
-        get
+        if (rowsPosted)
+            return;
+        rowsPosted = true;
+        Device.BeginInvokeOnMainThread(() =>
         {
-            if (rows != null)
-                return rows;
+            rowsPosted = false;
             rows = new List<(object, Element)>();
             foreach (var item in ItemsSource ?? new object[0])
             {
@@ -457,11 +463,10 @@ public class ListView : View
                 }
                 rows.Add((item, row));
             }
-            return rows;
-        }
+        });
     }
 
-    internal override IEnumerable<Element> LogicalChildren => rows == null ? Enumerable.Empty<Element>() : rows.Where(r => r.Row != null).Select(r => r.Row);
+    internal override IEnumerable<Element> LogicalChildren => Rows.Where(r => r.Row != null).Select(r => r.Row);
 
     internal void TapItem(int index)
     {

@@ -148,8 +148,8 @@ public class AlertsChatTests(ApiFixture api)
         // a parent logged in before Firebase gave this phone its token: the next start sends it
         var (parent, _) = await Family();
         Phone.Start(loggedIn: parent);
-        ConsoleScreen.Reset();
-        ConsoleScreen.Current.Invoke(() => new global::Android.App.Instrumentation().CallActivityOnCreate(new Droid.MainActivity(), null));
+        token = SessionManager.Get<string>(SessionKey.FirebaseDeviceId);
+        Phone.Restart();
         Assert.Equal(token, (string)(await api.Send("api/parent/email/" + parent.Email))["NotificationToken"]);
     }
 }

@@ -44,6 +44,7 @@ public class AppStartTests(ApiFixture api)
         Assert.Contains("Câmera", Phone.Do("answer Permitir"));
         Assert.Contains("== FirstInstall", Phone.Do("answer OK"));
         Assert.Contains("[lblParent] Label: Rui Lima", Phone.Do("tap btnShowPermissions", "answer Permitir"));
+        Assert.Contains("[lblParent] Label: Rui Lima", Phone.Restart()); // Android keeps the grants
     }
 
     [Fact]

@@ -30,6 +30,13 @@ static class Phone
         }
 
         Environment.SetEnvironmentVariable("GUARDIAN_PERMISSIONS", permissions);
+        return Restart();
+    }
+
+    // The app started again on the same phone (its storage kept)
+    public static string Restart()
+    {
+        ConsoleScreen.Reset();
         ConsoleScreen.Current.Invoke(() => new Instrumentation().CallActivityOnCreate(new MainActivity(), null));
         return Do("show");
     }

@@ -161,18 +161,24 @@ public class ReportsTests(ApiFixture api)
         var parent = await Phone.SignUp("Ana");
         var davi = await Child(parent, "Davi", await ChildPhone("Celular do Davi"));
         await Child(parent, "Eva");
+        // a week ago at 23:30 in Brasília, the next day in UTC
+        var lastWeek = new DateTimeOffset(DateTimeOffset.UtcNow.Date.AddDays(-7).AddHours(23.5), TimeSpan.FromHours(-3));
         await api.Send("api/installedapps", new[]
         {
-            new { ChildId = davi._id, DeviceName = "Celular do Davi", AppName = "TikTok", PackageName = "com.zhiliaoapp.musically", Action = "Installed", InsertDate = DateTime.Now.AddDays(-1) },
-            new { ChildId = davi._id, DeviceName = "Celular do Davi", AppName = "Roblox", PackageName = "com.roblox.client", Action = "Uninstalled", InsertDate = DateTime.Now }
+            new { ChildId = davi._id, DeviceName = "Celular do Davi", AppName = "Snapchat", PackageName = "com.snapchat.android", Action = "Installed", InsertDate = lastWeek },
+            new { ChildId = davi._id, DeviceName = "Celular do Davi", AppName = "TikTok", PackageName = "com.zhiliaoapp.musically", Action = "Installed", InsertDate = DateTimeOffset.Now.AddDays(-1) },
+            new { ChildId = davi._id, DeviceName = "Celular do Davi", AppName = "Discord", PackageName = "com.discord", Action = "Installed", InsertDate = DateTimeOffset.Now.AddMinutes(-5) },
+            new { ChildId = davi._id, DeviceName = "Celular do Davi", AppName = "Roblox", PackageName = "com.roblox.client", Action = "Uninstalled", InsertDate = DateTimeOffset.Now }
         });
         Phone.Start(loggedIn: parent);
 
         var history = Phone.Do("item lstChildren 0", "tap btnInstalledApps");
         Assert.Contains("[childName] Label: Davi", history);
         Assert.Contains("0: Hoje | Roblox | Desinstalado", history);
-        Assert.Contains("1: Ontem | TikTok | Instalado", history);
-        Assert.Contains(AppResources.AppsHistorySeeItOnGoogle, Phone.Do("item lstHistory 1"));
+        Assert.Contains("1: Discord | Instalado", history);
+        Assert.Contains("2: Ontem | TikTok | Instalado", history);
+        Assert.Contains($"3: {lastWeek:dd/MM/yyyy} | Snapchat | Instalado | {lastWeek:dd/MM/yyyy} 23:30", history);
+        Assert.Contains(AppResources.AppsHistorySeeItOnGoogle, Phone.Do("item lstHistory 2"));
         Assert.Contains("[launcher] https://play.google.com/store/apps/details?id=com.zhiliaoapp.musically", Phone.Do("answer " + AppResources.AlertBtnYes));
         Assert.Contains("== InstalledAppsHistoryTutorial", Phone.Do("tap \"Tutorial\""));
 
@@ -180,11 +186,12 @@ public class ReportsTests(ApiFixture api)
     }
 
     [Fact]
-    public async Task MapShowsTheChildrensLastLocationsWarnsOnceADayOfAChildWithoutPhoneAndSavesTheInterval()
+    public async Task MapShowsTheChildrensPinsWithTheirInfoWindowsWarnsOnceADayOfAChildWithoutPhoneAndSavesTheInterval()
     {
         var parent = await Phone.SignUp("Ana");
         var davi = await Child(parent, "Davi", await ChildPhone("Celular", latitude: -23.5), await ChildPhone("Tablet", latitude: -22.5));
         await Child(parent, "Eva");
+        await Child(parent, "Caio", await ChildPhone("Celular", latitude: -21.5));
         Phone.Start(loggedIn: parent);
 
         var alert = Phone.Do("item lstChildren 0", "tap btnLocation");
@@ -193,6 +200,10 @@ public class ReportsTests(ApiFixture api)
         var map = Phone.Do("answer " + AppResources.AlertBtnOk);
         Assert.Contains("[customMap] CustomMap: -22.5, 0 (111.195 km); pins: Davi - Celular (-23.5, 0 em ", map);
         Assert.Contains("Davi - Tablet (-22.5, 0 em ", map);
+        Assert.Contains("CustomSlider: 5 (1..60) (thumb #EE0077, progress #EE0077, background #808080)", map);
+        // the Android head's map renderer: a marker per pin, whose info window shows the pin's label and its address and time
+        Assert.Matches(@"\[info window\] Davi - Celular \| -23\.5, 0 em \d\d/\d\d/\d{4} \d\d:\d\d", Phone.Do("item customMap 0"));
+        Assert.Matches(@"\[info window\] Caio - Celular \| -21\.5, 0 em \d\d/\d\d/\d{4} \d\d:\d\d", Phone.Do("item customMap 2"));
 
         Assert.Contains("[lblSelectedTime] Label: 10 min", Phone.Do("slide slChoosenTime 10"));
         Phone.Do("back");

@@ -188,7 +188,6 @@ public partial class LimiteTempo : ContentPage {
   private async void Switch_Toggled(object sender, ToggledEventArgs e) {
     if (_timeLimitCount == _timeLimitQuantity &&
         Device.RuntimePlatform == Device.Android) {
-      ((TimeLimitModel)((Switch)sender).BindingContext).IsActive = e.Value; // Toggled comes before the binding sets it
       if (await TimeLimitBusiness.UpdateTimeLimits(_timeLimitList))
         _toast.shortAlert(
             (e.Value ? AppResources.ToastActived : AppResources.ToastInactive) ?? "");
