@@ -3,7 +3,7 @@
 # and stops the API when the phone quits.
 set -euo pipefail
 cd "$(dirname "$0")"
-dotnet build Guardian.sln -nologo -v q
+dotnet build Guardian.slnx -nologo -v q
 dotnet stubs/GuardianApi/bin/Debug/net10.0/GuardianApi.dll --urls http://127.0.0.1:5080 > "${TMPDIR:-/tmp}/guardian-api.log" 2>&1 &
 api=$!
 trap 'kill $api 2>/dev/null' EXIT
