@@ -92,11 +92,11 @@ public class AppStartTests(ApiFixture api)
     public async Task NewHomeListsTheChildrenAndChoosesOne()
     {
         var parent = await Phone.SignUp("Ana Souza");
-        foreach (var name in new[] { "Davi", "Eva" })
-            await ChildBusiness.Save(new ChildModel { ParentId = parent._id, Name = name.EncryptString() });
+        foreach (var device in new[] { "Celular da Duda", "Tablet da Duda" })
+            await ChildBusiness.Save(new ChildModel { ParentId = parent._id, Name = "Duda".EncryptString(), Devices = { new DeviceModel { Model = device } } });
 
-        var home = Phone.Start(loggedIn: parent);
-        Assert.Contains("0: Davi", home);
-        Assert.Contains("[lblChild] Label: Eva", Phone.Do("item lstChildren 1"));
+        Assert.Contains("1: Duda", Phone.Start(loggedIn: parent));
+        Assert.Contains("[lblChild] Label: Duda", Phone.Do("item lstChildren 1"));
+        Assert.Contains("Tablet da Duda", Phone.Do("tap \"Perfil e dispositivos\""));
     }
 }

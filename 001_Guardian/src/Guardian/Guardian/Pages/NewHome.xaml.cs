@@ -40,7 +40,8 @@ namespace Guardian
 
                 lblParent.Text = parentModel.Name.DecryptString();
                 _childs = parentModel.Childs.Where(c => c.DeleteDate == null).ToList();
-                lstChildren.ItemsSource = _childs.Select(c => c.Name.DecryptString()).ToList();
+                _childs.ForEach(c => c.Name = c.Name.DecryptString());
+                lstChildren.ItemsSource = _childs;
                 lblNoChild.IsVisible = !_childs.Any();
                 stkChild.IsVisible = _childModel != null && _childs.Any(c => c._id == _childModel._id);
             }
@@ -52,8 +53,8 @@ namespace Guardian
 
         void LstChildren_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            _childModel = _childs.First(c => c.Name.DecryptString() == (string)e.Item);
-            lblChild.Text = _childModel.Name.DecryptString();
+            _childModel = (ChildModel)e.Item;
+            lblChild.Text = _childModel.Name;
             stkChild.IsVisible = true;
         }
 
