@@ -15,7 +15,7 @@ namespace Guardian.Shared
         MonthlyReport, NewParent, NewPlan, Permissions, SecurityAppsClicked, Updated, UpdatedLockedApps, WeeklyReport
     }
 
-    // There is no analytics service here: pages and events go to the device log
+    // Stands in for the analytics service, which can't be had here: nothing is sent, each page and event is only written to the Debug output
     public static class AnalyticsService
     {
         public static void TrackPage(PageCategory page) => Debug.WriteLine($"[analytics] page {page}");

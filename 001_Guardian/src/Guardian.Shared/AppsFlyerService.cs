@@ -7,7 +7,7 @@ namespace Guardian.Shared
         NewChild, NewParent, NewPlan
     }
 
-    // There is no AppsFlyer service here: the events go to the device log
+    // Stands in for the AppsFlyer service, which can't be had here: nothing is sent, each event is only written to the Debug output
     public static class AppsFlyerService
     {
         public static void TrackEvent(AppsFlyerEvent appsFlyerEvent) => Debug.WriteLine($"[appsflyer] {appsFlyerEvent}");
