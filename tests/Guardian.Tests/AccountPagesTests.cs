@@ -114,19 +114,10 @@ public class AccountPagesTests(ApiFixture api)
     }
 
     [Fact]
-    public async Task StoreAndPartnerPlansAreCanceledWhereTheyWereBought()
+    public async Task StorePlanIsCanceledInTheStore()
     {
         MyAccount(await Parent(Plan(PaymentType.Google)));
         Assert.Contains("[browser] https://support.google.com/googleplay/", Phone.Do("tap btnCancelarPlano", "answer Sim"));
-
-        var partner = Plan(PaymentType.Partner);
-        (partner.PartnerName, partner.PartnerInternalUserId) = ("Fenneria", "591" + Random.Shared.Next(10000000, 99999999));
-        await api.Send("api/test/partner", new { PartnerName = "Fenneria", Msisdn = partner.PartnerInternalUserId });
-        var parent = await Parent(partner);
-        Assert.DoesNotContain("btnAlterarPlano", MyAccount(parent));
-        Assert.Contains(AppResources.MyCancelSolnoto, Phone.Do("tap btnCancelarPlano", "answer Sim"));
-        Assert.Equal(PlanStatus.Canceled, (await ParentBusiness.GetByIdNoCache(parent._id)).Plan.Status);
-        Assert.Contains(AppResources.MyCancelSolnotoError, Phone.Do("answer OK", "tap btnCancelarPlano", "answer Sim"));
     }
 
     [Fact]

@@ -713,8 +713,7 @@ namespace Guardian
             }
             else if (_parentModel.Plan?.PaymentType == PaymentType.Partner)
             {
-                btnAlterarPlano.IsVisible = false;
-                btnCancelarPlano.IsVisible = _parentModel.IsFenneriaPayment;
+                btnAlterarPlano.IsVisible = btnCancelarPlano.IsVisible = false;
                 return true;
             }
 

@@ -133,7 +133,7 @@ namespace Guardian
                 if (await InAppPurchase.CheckPurchase(productId))
                 {
                     await DisplayAlert(AppResources.AlertTitleErrorOops, AppResources.AppPaymentUserAlreadyHavePlan, AppResources.AlertBtnOk);
-                    _navigation.RedirectToStartPageUpdatingSession(GoToYouTube);
+                    _navigation.RedirectToStartPageUpdatingSession(false);
                     return;
                 }
 
@@ -144,7 +144,7 @@ namespace Guardian
                     AnalyticsService.TrackEvent(PageCategory.Payment, EventCategory.NewPlan);
 
                     await DisplayAlert(AppResources.AlertTitleCongratulations, AppResources.AppPaymentUserBought, AppResources.AlertBtnOk);
-                    _navigation.RedirectToStartPageUpdatingSession(GoToYouTube);
+                    _navigation.RedirectToStartPageUpdatingSession(false);
 
                     return;
                 }
