@@ -67,7 +67,6 @@ sealed class Api {
   readonly WebApplication app;
   readonly Dictionary<string, List<JsonObject>> db = new();
   readonly Dictionary<string, byte[]> images = new();
-  bool approvePayments; // billing declines unless a test switches it (POST api/test/payment/approve)
 
   public Api(WebApplication a) {
     app = a;
@@ -437,24 +436,17 @@ sealed class Api {
       M("GET", "api/report/" + batch, x => Ok());
     M("GET", "api/report/{name}", x => Csv(x["name"]));
 
-    // payments: billing declines unless a test has switched the stand-in to approve; only an approved payment sets a plan
+    // payments: billing declines every payment, as a billing stand-in answers unpaid; the payment is kept, no plan is set
     M("POST", "api/payment", x => {
       var c = x.O; var p = Find("parent", S(c, "ParentId")); var plan = Find("plan", S(c, "PlanId"));
       var cup = E(S(c, "Cupom")) ? null : All("cupom").FirstOrDefault(o => Eq(S(o, "Code"), S(c, "Cupom")));
       var err = p == null ? "Cliente não encontrado" : plan == null ? "Plano não encontrado" : !E(S(c, "Cupom")) && cup == null ? "Cupom inválido" : null;
       var cents = (int)Math.Round(100 * Math.Max(0, (S(c, "Interval") == "Annual" ? N(plan, "FromPrice") * 12 : N(plan, "Price")) - N(cup, "Value")));
-      var paid = err == null && approvePayments;
       var pay = (JsonObject)c.DeepClone(); // kept without the card
-      pay.Remove("CieloCheckoutModel"); pay.Remove("_id"); pay["Amount"] = cents; pay["Status"] = paid ? "Paid" : "Declined";
+      pay.Remove("CieloCheckoutModel"); pay.Remove("_id"); pay["Amount"] = cents; pay["Status"] = "Declined";
       Put("payment", pay);
-      if (paid) {
-        p["Plan"] = new JsonObject { ["Type"] = S(plan, "Type"), ["Name"] = S(plan, "Name"), ["PaymentType"] = S(c, "PaymentType"), ["PaymentInterval"] = S(c, "Interval"),
-          ["PaymentOrigin"] = S(c, "PaymentOrigin"), ["Status"] = "Active", ["DeviceLimit"] = (int)N(plan, "DeviceLimit"), ["CanCancel"] = true,
-          ["ExpirationDate"] = null, ["PurchaseDate"] = Now, ["InsertDate"] = Now };
-        Sale(p["Plan"]);
-      }
-      return J(new JsonObject { ["Success"] = paid, ["PaymentId"] = Id(pay), ["Status"] = S(pay, "Status"), ["Amount"] = cents,
-        ["ReturnCode"] = paid ? "00" : err == null ? "57" : "99", ["ReturnMessage"] = err ?? (paid ? "Transação autorizada" : "Transação não autorizada") });
+      return J(new JsonObject { ["Success"] = false, ["PaymentId"] = Id(pay), ["Status"] = S(pay, "Status"), ["Amount"] = cents,
+        ["ReturnCode"] = err == null ? "57" : "99", ["ReturnMessage"] = err ?? "Transação não autorizada" });
     });
     M("POST", "api/payment/cancel", x => {
       Put("paymentcancel", x.O);
@@ -507,7 +499,6 @@ sealed class Api {
     M("GET", "api/test/mail", x => J(Arr(All("mail"))));
     M("GET", "api/test/cancellog", x => J(Arr(All("cancellog"))));
     M("GET", "api/test/push", x => J(Arr(All("push"))));
-    M("POST", "api/test/payment/approve", x => J(approvePayments = !(x.B is JsonValue v && v.TryGetValue<bool>(out var b) && !b)));
     M("POST", "api/test/carnet", x => PutId("carnet", x.O));
   }
 }
