@@ -52,7 +52,8 @@ namespace Android.Runtime
         }
 
         static string GrantsFile => Kept("android-permissions.txt");
-        internal static string FirebaseToken => File.Exists(Kept("firebase-token.txt")) ? File.ReadAllText(Kept("firebase-token.txt")) : null;
+        static string TokenFile => Kept("firebase-token.txt");
+        internal static string FirebaseToken => File.Exists(TokenFile) ? File.ReadAllText(TokenFile) : null;
 
         // the phone starts the app afresh: no activity runs yet; the permissions granted before are kept, and the setting's
         // are granted (only ones the manifest asks for can be, as on Android); Firebase makes the app's token if it has none
@@ -65,7 +66,7 @@ namespace Android.Runtime
             Grant(Declared.Where(p => setting.Trim() == "all" || setting.Split(',').Select(s => s.Trim()).Contains(p)));
             tokenMade = FirebaseToken == null;
             if (tokenMade)
-                File.WriteAllText(Kept("firebase-token.txt"), Convert.ToHexString(RandomNumberGenerator.GetBytes(32)).ToLowerInvariant());
+                File.WriteAllText(TokenFile, Convert.ToHexString(RandomNumberGenerator.GetBytes(32)).ToLowerInvariant());
             Create(launcher, bundle);
         }
 
