@@ -167,6 +167,28 @@ public class PairingTests(ApiFixture api)
     }
 
     [Fact]
+    public async Task ConfigUsoShowsTheAppNamesAndKeepsEachAppsOwnLock()
+    {
+        var parent = await Phone.SignUp("Ana Lima");
+        await Child(parent, (await ChildPhone()).Id);
+        var (_, code) = await ChildPhone(("Instagram".EncryptString(), "com.instagram.android", "Favorite"), ("WhatsApp", "com.whatsapp", "Favorite"),
+            ("Zap", "com.zap", "Favorite"), ("Jogo", "com.example.game", "Installed"), ("TikTok", "com.zhiliaoapp.musically", "Installed"),
+            ("Xadrez", "com.xadrez", "Installed"), ("Guardian".EncryptString(), "com.example.child", "UninstallLock"));
+        Phone.Start(loggedIn: parent);
+
+        // a device added: the last step's uninstall list, then the favorites of a lock not saved yet, by their names
+        Phone.Do("item lstChildren 0", Profile, "tap btnAddDevice", "tap btnCantRead");
+        Phone.Do(TypeCode(code));
+        Assert.Contains(": Guardian | [swApp] Switch: off", Phone.Do("tap btnValidar", "type deviceName Tablet", "tap btnSave", "answer OK", "answer Entendi"));
+        Assert.Contains(": Instagram | [swApp] Switch: off", Phone.Do("tap btn_Favorite"));
+        Phone.Do("toggle swApp#0", "toggle swApp#1", "tap btn_AppsInstalados", "toggle swApp#0", "toggle swApp#1", "tap \"Salvar\"", "answer Legal!");
+
+        // opened again, most favorites and most installed apps locked: the third of each stays unlocked
+        Assert.Contains("[swApp] Switch: off", Phone.Do("item lstChildren 0", "tap \"Bloqueio de aplicativos\""));
+        Assert.Contains("2: Xadrez | [swApp] Switch: off", Phone.Do("tap btn_AppsInstalados"));
+    }
+
+    [Fact]
     public async Task WithoutAPlanTheTabsAndTheDeviceCountAreGated()
     {
         var parent = await Phone.SignUp("Ana Lima", new ParentPlanModel { Type = "Premium", Status = "Active", DeviceLimit = 2, ExpirationDate = DateTime.Today.AddDays(-3) });

@@ -160,6 +160,7 @@ namespace Guardian
 
                         }
 
+                        scan.IsScanning = false;
                         await Navigation.PopAsync();
                         Loading.IsVisible = true;
                         await Navigation.PushAsync(new NovoPerfil(jsonDevice, _childID));

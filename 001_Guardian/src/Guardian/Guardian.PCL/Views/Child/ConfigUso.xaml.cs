@@ -58,8 +58,8 @@ namespace Guardian
 				_apps = await DeviceBusiness.GetAppsFromAllDevices(_childModel, false);
 				_parentModel = SessionManager.GetParentFromSession();
 
-				childPicture.Source = _childModel.ProfilePictureUrl;
-				childName.Text = _childModel.Name.DecryptString();
+				childPicture.Source = _childModel?.ProfilePictureUrl;
+				childName.Text = _childModel?.Name.DecryptString();
 
 				if (_newChildOrDeviceAdded)
 				{
@@ -133,6 +133,7 @@ namespace Guardian
 					lblThereIsNoFavorite.Text = $"{AppResources.TimeLimitNoDevice} {_childModel.Name.DecryptString()}.";
 					lblThereIsNoFavorite.IsVisible = true;
 				}
+				_favoriteIsToggling = switchMainFavorite.IsToggled != Helpers.Helper.GetIsToogledByMostApps(_favoriteApps);
 				switchMainFavorite.IsToggled = Helpers.Helper.GetIsToogledByMostApps(_favoriteApps);
 
 				frmPremiumFavorite.IsVisible = !_parentModel.IsPremiumOrFreemium;
@@ -173,6 +174,7 @@ namespace Guardian
 						lblThereIsNoSecurity.Text = $"{AppResources.TimeLimitNoDevice} {_childModel.Name.DecryptString()}.";
 						lblThereIsNoSecurity.IsVisible = true;
 					}
+					_securityIsToggling = switchMainSecurityInformation.IsToggled != Helpers.Helper.GetIsToogledByMostApps(_securityInformationApps);
 					switchMainSecurityInformation.IsToggled = Helpers.Helper.GetIsToogledByMostApps(_securityInformationApps);
 				}
 
@@ -207,6 +209,7 @@ namespace Guardian
 									_app.Name = _app.Name.DecryptString();
 								}
 								listBrowsers.ItemsSource = _browserApps;
+								_browserIsToggling = switchMainBrowsers.IsToggled != Helpers.Helper.GetIsToogledByMostApps(_browserApps);
 								switchMainBrowsers.IsToggled = Helpers.Helper.GetIsToogledByMostApps(_browserApps);
 								lblThereIsNoBrowser.IsVisible = false;
 								listBrowsers.IsVisible = true;
@@ -253,7 +256,10 @@ namespace Guardian
                 {
                     _apps = await DeviceBusiness.GetAppsFromAllDevices(_childModel, false);
                 }
-                listUninstallLock.ItemsSource = _uninstalationLockApps = _apps.FindAll(f => f.Category == AppCategory.UninstallLock);
+                _uninstalationLockApps = _apps.FindAll(f => f.Category == AppCategory.UninstallLock);
+                _uninstalationLockApps.ForEach(f => f.Name = f.Name.DecryptString());
+                listUninstallLock.ItemsSource = _uninstalationLockApps;
+                _uninstallIsToggling = switchMainUninstallLock.IsToggled != Helpers.Helper.GetIsToogledByMostApps(_uninstalationLockApps);
                 switchMainUninstallLock.IsToggled = Helpers.Helper.GetIsToogledByMostApps(_uninstalationLockApps);
 
                 await DisplayAlert(AppResources.ConfiUsoAlertTitleLastStep, AppResources.ConfiUsoAlertMessageLastStep, AppResources.AlertBtnUnderstood);
@@ -327,6 +333,10 @@ namespace Guardian
             {
                 SessionManager.CheckNetThenLog(ex, $"{nameof(ConfigUso)}.{nameof(btn_Save_Clicked)}", true);
             }
+            finally
+            {
+                Loading.IsVisible = false;
+            }
         }
 
         void btn_Favorite_Clicked(object sender, EventArgs e)
@@ -336,7 +346,12 @@ namespace Guardian
                 if (_parentModel.IsPremiumOrFreemium)
 				{
 					if (listFavorite.ItemsSource == null)
-						listFavorite.ItemsSource = _favoriteApps = _apps.FindAll(f => f.Category == AppCategory.Favorite);
+					{
+						_favoriteApps = _apps.FindAll(f => f.Category == AppCategory.Favorite);
+						_favoriteApps.ForEach(f => f.Name = f.Name.DecryptString());
+						listFavorite.ItemsSource = _favoriteApps;
+					}
+					_favoriteIsToggling = switchMainFavorite.IsToggled != Helpers.Helper.GetIsToogledByMostApps(_favoriteApps);
 					switchMainFavorite.IsToggled = Helpers.Helper.GetIsToogledByMostApps(_favoriteApps);
 					switchMainFavorite.IsEnabled = true;
 					frmPremiumFavorite.IsVisible = false;
@@ -392,6 +407,7 @@ namespace Guardian
 							lblThereIsNoInstalleds.Text = $"{AppResources.TimeLimitNoDevice} {_childModel?.Name?.DecryptString()}.";
 							lblThereIsNoInstalleds.IsVisible = true;
 						}
+						_installedIsToggling = switchMainInstaledApp.IsToggled != Helpers.Helper.GetIsToogledByMostApps(_instaledApps);
 						switchMainInstaledApp.IsToggled = Helpers.Helper.GetIsToogledByMostApps(_instaledApps);
 					}
 					switchMainInstaledApp.IsEnabled = true;
@@ -437,6 +453,7 @@ namespace Guardian
 								_app.Name = _app.Name.DecryptString();
 							}
 							listUninstallLock.ItemsSource = _uninstalationLockApps;
+							_uninstallIsToggling = switchMainUninstallLock.IsToggled != Helpers.Helper.GetIsToogledByMostApps(_uninstalationLockApps);
 							switchMainUninstallLock.IsToggled = Helpers.Helper.GetIsToogledByMostApps(_uninstalationLockApps);
 							lblThereIsNoBlock.IsVisible = false;
 							listUninstallLock.IsVisible = true;
