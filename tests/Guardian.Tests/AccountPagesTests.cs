@@ -44,8 +44,10 @@ public class AccountPagesTests(ApiFixture api)
         var empty = Phone.Do("tap btnLoginAcess", "tap btnCadastro", "tap btnCadastro");
         Assert.Contains(AppResources.NewAccountValidateFormName, empty);
         Assert.Contains(AppResources.NewAccounTerms, empty);
+        Assert.DoesNotContain("| 30 31}", Phone.Do("answer OK", "pick birthMonth 8")); // September has 30 days
+        Assert.Contains("| 30 31}", Phone.Do("pick birthMonth 9")); // October 31
 
-        var form = Phone.Do("answer OK", "type nomeUsuario ana paula souza", $"type emailUsuario {taken.Email}", "type emailConfirmUsuario outro@example.com",
+        var form = Phone.Do("type nomeUsuario ana paula souza", $"type emailUsuario {taken.Email}", "type emailConfirmUsuario outro@example.com",
             "type senhaUsuario abcdef", "pick generoUsuario 0", "pick birthDay 14", "pick birthMonth 2", "pick birthYear \"1986\"", "type txtTelephoneFull 11912345678",
             "tap ckb_Terms", "tap btnCadastro");
         Assert.Contains(AppResources.NewAccountValidateFormUserConfirm, form);
@@ -111,6 +113,20 @@ public class AccountPagesTests(ApiFixture api)
         Assert.Contains("[lblNome] Label: Rita Dias Lima", Phone.Do("answer OK"));
         var saved = await ParentBusiness.GetByIdNoCache(parent._id);
         Assert.Equal(("Rita Dias Lima", "21999990000", new DateTime(1980, 5, 21)), (saved.Name.DecryptString(), saved.PhoneNumber.DecryptString(), saved.BirthDay));
+    }
+
+    [Fact]
+    public async Task MyAccountAsksForTheBirthDateThatIsMissing()
+    {
+        var parent = await Phone.SignUp("Lia Souza"); // no birth date, no gender
+        MyAccount(parent);
+        var refused = Phone.Do("tap btnEdit", "type txtTelephoneFulledit 21999990000", "tap btnEditGravar");
+        Assert.Contains(AppResources.NewAccountDateBirth, refused);
+        Assert.DoesNotContain("[Loading]", Phone.Do("answer OK"));
+        Assert.Contains(AppResources.AlertTextDataAltered, Phone.Do("pick birthDay 14", "pick birthMonth 5", "pick birthYear \"1984\"", "tap btnEditGravar"));
+        Assert.Contains("[lblBirthDate] Label: 15/06/1984", Phone.Do("answer OK"));
+        var saved = await ParentBusiness.GetByIdNoCache(parent._id);
+        Assert.Equal(("21999990000", new DateTime(1984, 6, 16)), (saved.PhoneNumber.DecryptString(), saved.BirthDay));
     }
 
     [Fact]

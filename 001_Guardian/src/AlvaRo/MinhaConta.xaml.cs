@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading.Tasks;
 using Guardian.Helpers;
 using Guardian.PCL.Business;
@@ -55,7 +56,7 @@ namespace Guardian
                 lblEmail.Text = _parentModel.Email;
 
                 if (_parentModel.BirthDay != null)
-                    lblBirthDate.Text = _parentModel.BirthDay.Value.AddDays(-1).ToShortDateString();
+                    lblBirthDate.Text = _parentModel.BirthDay.Value.AddDays(-1).ToString("dd/MM/yyyy");
 
                 parentPicture.GestureRecognizers.Add(
                     new TapGestureRecognizer
@@ -527,7 +528,7 @@ namespace Guardian
         {
             try
             {
-                if (!await SessionManager.CheckNetThenShowToast())
+                if (isEdit && !await SessionManager.CheckNetThenShowToast())
                     return;
 
                 if (isEdit)
@@ -576,9 +577,6 @@ namespace Guardian
                 if (_parentModel == null)
                     return;
 
-                lblNome.Text = editName.Text;
-                _parentModel.Name = editName.Text.EncryptString();
-
                 if ((txtTelephoneFulledit.Text?.Length ?? 0) < 5)
                 {
                     await DisplayAlert(Resources.AppResources.AlertTitleAdvise,
@@ -587,12 +585,20 @@ namespace Guardian
                     return;
                 }
 
+                if (!DateTime.TryParseExact($"{birthDay.SelectedItem}/{birthMonth.SelectedItem}/{birthYear.SelectedItem}", "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out _))
+                {
+                    await DisplayAlert(Resources.AppResources.AlertTitleAdvise,
+                        Resources.AppResources.NewAccountDateBirth, Resources.AppResources.AlertBtnOk);
+                    Loading.IsVisible = false;
+                    return;
+                }
 
-
+                lblNome.Text = editName.Text;
+                _parentModel.Name = editName.Text.EncryptString();
                 lblEmail.Text = _parentModel.Email = emailUsuario.Text;
                 lbltelefone.Text = txtTelephoneFulledit.Text;
                 _parentModel.PhoneNumber = txtTelephoneFulledit.Text.EncryptString();
-                _parentModel.Gender = editGen.SelectedItem.ToString().EncryptString();
+                _parentModel.Gender = editGen.SelectedItem?.ToString().EncryptString();
                 _parentModel.Platform = Device.RuntimePlatform;
                 _parentModel.Origin = Origin.AlvaRo;
                 var dataNascimento = new DateTime(Convert.ToInt32(birthYear.SelectedItem),

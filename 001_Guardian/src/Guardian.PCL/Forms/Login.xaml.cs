@@ -100,31 +100,38 @@ namespace Guardian
 
         private async void BtnApple_Clicked(object sender, EventArgs e)
         {
-            Loading.IsVisible = true;
-            if (!await SessionManager.CheckNetThenShowToast())
+            try
             {
-                Loading.IsVisible = false;
-                return;
-            }
-  
-            var parentModel = await DependencyService.Get<IAppleSignIn>().SignInAsync();
-            if(parentModel == null)
-            {
-                await Application.Current.MainPage.DisplayAlert(AppResources.LoginApple, AppResources.AcessNegationApple, AppResources.AlertBtnOk);
-                Loading.IsVisible = false;
-                return;
-            }
-            var newParentModel = !string.IsNullOrWhiteSpace(parentModel?.Email)? await SessionManager.ValidateSocialLoginAndLogAccess(parentModel)
-                                                                               : await LoginBusiness.ValidadeAppleLoginAndLogAccess(parentModel?.FacebookId);
-            if (newParentModel == null)
-            {
-                await Application.Current.MainPage.DisplayAlert(AppResources.LoginApple, AppResources.AcessNegationApple2, AppResources.AlertBtnOk);
-                Loading.IsVisible = false;
-                return;
-            }
-            _navigation.RedirectToStartPage(newParentModel);
-            Loading.IsVisible = false;
+                Loading.IsVisible = true;
+                if (!await SessionManager.CheckNetThenShowToast())
+                {
+                    Loading.IsVisible = false;
+                    return;
+                }
 
+                var parentModel = await DependencyService.Get<IAppleSignIn>().SignInAsync();
+                if(parentModel == null)
+                {
+                    await Application.Current.MainPage.DisplayAlert(AppResources.LoginApple, AppResources.AcessNegationApple, AppResources.AlertBtnOk);
+                    Loading.IsVisible = false;
+                    return;
+                }
+                var newParentModel = !string.IsNullOrWhiteSpace(parentModel?.Email)? await SessionManager.ValidateSocialLoginAndLogAccess(parentModel)
+                                                                                   : await LoginBusiness.ValidadeAppleLoginAndLogAccess(parentModel?.FacebookId);
+                if (newParentModel == null)
+                {
+                    await Application.Current.MainPage.DisplayAlert(AppResources.LoginApple, AppResources.AcessNegationApple2, AppResources.AlertBtnOk);
+                    Loading.IsVisible = false;
+                    return;
+                }
+                _navigation.RedirectToStartPage(newParentModel);
+                Loading.IsVisible = false;
+            }
+            catch (Exception ex)
+            {
+                SessionManager.CheckNetThenLog(ex, "Login.BtnApple_Clicked");
+                Loading.IsVisible = false;
+            }
         }
 
         private async void Login_Facebook_Clicked( object sender, EventArgs e)

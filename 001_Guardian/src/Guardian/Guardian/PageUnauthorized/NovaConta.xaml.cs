@@ -129,31 +129,42 @@ namespace Guardian
 
         async void BtnApple_Clicked(object sender, EventArgs e)
         {
-            Loading.IsVisible = true;
-
-            if (!await SessionManager.CheckNetThenShowToast()) return;
-
-            var parentModel = await DependencyService.Get<IAppleSignIn>().SignInAsync();
-
-            if (parentModel == null)
+            try
             {
-                await Application.Current.MainPage.DisplayAlert(
-                    AppResources.LoginApple,
-                    AppResources.AcessNegationApple,
-                    AppResources.AlertBtnOk);
+                Loading.IsVisible = true;
+
+                if (!await SessionManager.CheckNetThenShowToast()) return;
+
+                var parentModel = await DependencyService.Get<IAppleSignIn>().SignInAsync();
+
+                if (parentModel == null)
+                {
+                    await Application.Current.MainPage.DisplayAlert(
+                        AppResources.LoginApple,
+                        AppResources.AcessNegationApple,
+                        AppResources.AlertBtnOk);
+
+                    Loading.IsVisible = false;
+
+                    return;
+                }
+
+                var response = !string.IsNullOrWhiteSpace(parentModel?.Email)
+                ? await SessionManager.ValidateSocialLoginAndLogAccess(parentModel)
+                : await LoginBusiness.ValidadeAppleLoginAndLogAccess(parentModel?.FacebookId);
+
+                _navigation.RedirectToStartPage(response);
 
                 Loading.IsVisible = false;
-
-                return;
             }
-
-            var response = !string.IsNullOrWhiteSpace(parentModel?.Email)
-            ? await SessionManager.ValidateSocialLoginAndLogAccess(parentModel)
-            : await LoginBusiness.ValidadeAppleLoginAndLogAccess(parentModel?.FacebookId);
-
-            _navigation.RedirectToStartPage(response);
-
-            Loading.IsVisible = false;
+            catch (Exception ex)
+            {
+                SessionManager.CheckNetThenLog(ex, $"{nameof(NovaConta)}.{nameof(BtnApple_Clicked)}");
+            }
+            finally
+            {
+                Loading.IsVisible = false;
+            }
         }
 
         void Ckb_Partner_StateChanged(object sender, StateChangedEventArgs e)
@@ -184,17 +195,17 @@ namespace Guardian
                     case "05":
                     case "07":
                     case "08":
-                    case "09":
+                    case "10":
                     case "12":
                         birthDay.ItemsSource = days;
                         birthDay.SelectedItem = day;
                         break;
-                    case "02" when DateTime.IsLeapYear(Convert.ToInt32(DateTime.Now.ToString("yyyy"))):
+                    case "02" when birthYear.SelectedItem == null || DateTime.IsLeapYear(Convert.ToInt32(birthYear.SelectedItem)):
                         days.Remove("30");
                         days.Remove("31");
                         birthDay.ItemsSource = days;
 
-                        if (day is "31" or "30" or "29") birthDay.SelectedItem = "28";
+                        if (day is "31" or "30") birthDay.SelectedItem = "28";
                         else birthDay.SelectedItem = day;
 
                         break;
@@ -536,7 +547,7 @@ namespace Guardian
                     }
                     else
                     {
-                        var lettersValid = Regex.Match(senhaUsuario.Text, "[a-z]").Success;
+                        var lettersValid = Regex.Match(senhaUsuario.Text, "[a-zA-Z]").Success;
                         var numbersValid = Regex.Match(senhaUsuario.Text, "[0-9]").Success;
 
                         if (!lettersValid || !numbersValid)
@@ -638,7 +649,7 @@ namespace Guardian
                 }
                 else
                 {
-                    var lettersValid = Regex.Match(senhaUsuario.Text, "[a-z]").Success;
+                    var lettersValid = Regex.Match(senhaUsuario.Text, "[a-zA-Z]").Success;
                     var numbersValid = Regex.Match(senhaUsuario.Text, "[0-9]").Success;
 
                     if (lettersValid && numbersValid)

@@ -94,7 +94,7 @@ namespace Guardian
                     if (novaSenha.Text.Length < 6)
                         warnings.AppendLine(Resources.AppResources.NewPwdMustHave6chars);
 
-                    var hasAlpha = Regex.Match(novaSenha.Text, "[a-z]").Success;
+                    var hasAlpha = Regex.Match(novaSenha.Text, "[a-zA-Z]").Success;
                     var hasNum = Regex.Match(novaSenha.Text, "[0-9]").Success;
                     if (!hasAlpha || !hasNum)
                         warnings.AppendLine(Resources.AppResources.NewPwdMustHaveLettersAndNumbers);
@@ -160,7 +160,7 @@ namespace Guardian
                 }
                 else
                 {
-                    var hasAlpha = Regex.Match(novaSenha.Text, "[a-z]").Success;
+                    var hasAlpha = Regex.Match(novaSenha.Text, "[a-zA-Z]").Success;
                     var hasNum = Regex.Match(novaSenha.Text, "[0-9]").Success;
                     if (hasAlpha && hasNum)
                     {
