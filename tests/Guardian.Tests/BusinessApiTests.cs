@@ -1,11 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
 using System.Threading.Tasks;
 using Guardian.PCL.Business;
 using Guardian.PCL.Enums;
 using Guardian.PCL.Models;
 using Guardian.Shared;
+using GuardianApi;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using MonkeyCache.FileStore;
@@ -224,6 +228,53 @@ public class BusinessApiTests(ApiFixture api)
         Assert.Equal("UC123", (await YouTubeBusiness.GetSubscribers(token)).Items.Single().Snippet.ResourceId.ChannelId);
         Assert.Equal("https://img.example/v.jpg", (await YouTubeBusiness.GetLikedVideos(token)).Items.Single().Snippet.Thumbnails.Standard.Url);
         Assert.Null((await YouTubeBusiness.GetSubscribers("revoked")).Items);
+    }
+
+    [Fact]
+    public async Task AGatewayErrorIsTriedAgainWithTheSameRequest()
+    {
+        // the API stand-in behind a gateway that answers 503 once when told, then passes the calls on again
+        api.Stop();
+        var backend = GuardianApiServer.Start("http://127.0.0.1:0");
+        using var http = new HttpClient { BaseAddress = new Uri(GuardianApiServer.Address(backend)) };
+        var failNext = false;
+        var gateway = WebApplication.Create(new[] { "--urls", ApiFixture.Url.TrimEnd('/') });
+        gateway.Run(async context =>
+        {
+            if (failNext) { failNext = false; context.Response.StatusCode = 503; return; }
+            var request = new HttpRequestMessage(new HttpMethod(context.Request.Method), context.Request.Path.Value.TrimStart('/') + context.Request.QueryString);
+            if (!HttpMethods.IsGet(context.Request.Method))
+                request.Content = new StringContent(await new StreamReader(context.Request.Body).ReadToEndAsync(), Encoding.UTF8, "application/json");
+            var response = await http.SendAsync(request);
+            context.Response.StatusCode = (int)response.StatusCode;
+            await context.Response.WriteAsync(await response.Content.ReadAsStringAsync());
+        });
+        await gateway.StartAsync();
+        try
+        {
+            var parent = await SignUp("Eva");
+            Assert.Empty((await ParentBusiness.GetById(parent._id)).Childs); // kept for ten minutes
+            var imei = NewId();
+            await api.Send("api/device", new { IMEI = imei, Apps = new[] { new { PackageName = "com.youtube", Usage = new[] { new { Interval = "Daily", TimeUsed = 1_200_000 } } } } });
+            var child = new ChildModel { Name = "Leo", ParentId = parent._id, Devices = { await DeviceBusiness.GetByImei(imei) } };
+            await ChildBusiness.Save(child);
+            Assert.NotEmpty(await CupomBusiness.GetAll()); // kept for an hour
+            var code = "TESTE" + Random.Shared.Next(1000, 9999);
+            await CupomBusiness.SaveCupom(new CupomModel { Code = code, Value = 5 });
+
+            failNext = true;
+            Assert.Equal(child._id, (await ParentBusiness.GetByIdNoCache(parent._id)).Childs.Single()._id);
+            failNext = true;
+            Assert.Equal(20, (await DeviceBusiness.GetAppsFromAllDevices(child, true)).Single().DailyUsedInMinutes);
+            failNext = true;
+            Assert.Contains(await CupomBusiness.GetAll(useCache: false), c => c.Code == code);
+        }
+        finally
+        {
+            await gateway.DisposeAsync();
+            GuardianApiServer.Stop(backend);
+            api.Start();
+        }
     }
 
     [Fact]

@@ -26,6 +26,7 @@ namespace Guardian.PCL.Business
                     {
                         return await GetAllByChildId(id);
                     }
+                    return model;
                 }
                 var stringResponse = await httpResponse.Content.ReadAsStringAsync();
                 model = JsonConvert.DeserializeObject<List<BrowserHistoryModel>>(stringResponse);

@@ -56,6 +56,7 @@ namespace Guardian.PCL.Business
                     {
                        return await GetAllAppsByChildId(id);
                     }
+                    return model;
                 }
                 var stringResponse = await httpResponse.Content.ReadAsStringAsync();
                 model = JsonConvert.DeserializeObject<List<InstalledAppsModel>>(stringResponse);

@@ -62,6 +62,7 @@ namespace Guardian.PCL.Business
             }
             catch (Exception e)
             {
+                returnModel.IsError = true;
             }
             return returnModel;
         }

@@ -264,7 +264,7 @@ namespace Guardian.PCL.Business
                 {
                     if (ManageGuardianHttpClient(httpResponse.StatusCode))
                     {
-                       return await GetById(id, platform, log, true);
+                       return await GetById(id, platform, log, useCache);
                     }   
                 }
             }

@@ -32,7 +32,7 @@ namespace Guardian.PCL.Models
         public bool LastSequence { get; set; }
 
         [JsonIgnore]
-        public int DiscountPercent => Convert.ToInt32(((this.Price - this.FromPrice) * 100) / this.Price);
+        public int DiscountPercent => this.Price == 0 ? 0 : Convert.ToInt32(((this.Price - this.FromPrice) * 100) / this.Price);
 
         [JsonIgnore]
         public string MonthlyPriceInCurrency => this.Price

@@ -9,21 +9,24 @@ namespace Guardian.PCL.Business
 {
     public class ContactBusiness : BaseBusiness
     {
-        public static async Task SendContact(ContactModel model)
+        public static async Task<bool> SendContact(ContactModel model)
         {
+            bool ret = false;
             try
             {
                 var content = new StringContent(JsonConvert.SerializeObject(model), Encoding.UTF8, "application/json");
                 HttpResponseMessage response = await GuardianHttpClient.PostAsync("api/contact", content);
 
-                HasNetConnection = response.IsSuccessStatusCode;
+                ret = HasNetConnection = response.IsSuccessStatusCode;
 
                 if (!HasNetConnection && ManageGuardianHttpClient(response.StatusCode))
                 {
-                    await SendContact(model);
+                    return await SendContact(model);
                 }
             }
             catch (Exception) { }
+
+            return ret;
         }
     }
 }

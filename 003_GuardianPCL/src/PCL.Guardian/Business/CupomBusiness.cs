@@ -33,7 +33,7 @@ namespace Guardian.PCL.Business
                 }
                 else if (ManageGuardianHttpClient(response.StatusCode))
                 {
-                    return await GetAll(true);
+                    return await GetAll(useCache);
                 }
             }
             catch (Exception)
@@ -53,21 +53,24 @@ namespace Guardian.PCL.Business
             return model;
         }
 
-        public static async Task SaveCupom(CupomModel model)
+        public static async Task<bool> SaveCupom(CupomModel model)
         {
+            bool ret = false;
             try
             {
                 var content = new StringContent(JsonConvert.SerializeObject(model), Encoding.UTF8, "application/json");
                 HttpResponseMessage response = await GuardianHttpClient.PostAsync("api/cupom", content);
 
-                HasNetConnection = response.IsSuccessStatusCode;
+                ret = HasNetConnection = response.IsSuccessStatusCode;
 
                 if (!HasNetConnection && ManageGuardianHttpClient(response.StatusCode))
                 {
-                    await SaveCupom(model);
+                    return await SaveCupom(model);
                 }
             }
             catch (Exception) { }
+
+            return ret;
         }
 
         public static async Task<bool> DeleteById(string id)

@@ -180,7 +180,7 @@ namespace Guardian.PCL.Business
                 }
                 else if (ManageGuardianHttpClient(response.StatusCode))
                 {
-                    return await GetAppsFromAllDevices(model, usage: false);
+                    return await GetAppsFromAllDevices(model, usage);
                 }
 
                 if(returnModel != null && returnModel.Any())

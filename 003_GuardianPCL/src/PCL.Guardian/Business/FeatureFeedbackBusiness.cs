@@ -39,7 +39,7 @@ namespace Guardian.PCL.Business
 
             try
             {
-                HttpResponseMessage response = await GuardianHttpClient.GetAsync("api/featurefeedback/iselegible/" + email);
+                HttpResponseMessage response = await GuardianHttpClient.GetAsync("api/featurefeedback/iselegible/" + Uri.EscapeDataString(email));
                 HasNetConnection = response.IsSuccessStatusCode;
 
                 if (HasNetConnection)

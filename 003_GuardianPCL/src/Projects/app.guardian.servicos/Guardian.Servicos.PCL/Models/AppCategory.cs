@@ -62,7 +62,7 @@ namespace Guardian.PCL.Models
         {
             get
             {
-                return "Browser";
+                return "Blocked";
             }
         }
     }

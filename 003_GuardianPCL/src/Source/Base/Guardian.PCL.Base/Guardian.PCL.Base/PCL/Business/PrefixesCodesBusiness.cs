@@ -36,7 +36,7 @@ namespace Guardian.PCL.Business
 
             try
             {
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
 
                 HttpResponseMessage response = await client.GetAsync(GetAlphadeUrl(Alpha3Code));
 

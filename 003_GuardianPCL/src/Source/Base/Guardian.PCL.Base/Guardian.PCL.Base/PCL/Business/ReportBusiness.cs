@@ -28,7 +28,7 @@ namespace Guardian.PCL.Business
             }
             catch (Exception ex)
             {
-                result = ex.ToString();
+                result = null;
             }
 
             return result;

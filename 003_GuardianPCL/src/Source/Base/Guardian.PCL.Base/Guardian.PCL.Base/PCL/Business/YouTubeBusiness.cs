@@ -14,8 +14,8 @@ namespace Guardian.PCL.Business
 
             try
             {
-                HttpClient client = new HttpClient();
-                HttpResponseMessage response = await client.GetAsync(GetYouTubeSubsUrl(token));
+                using HttpClient client = new HttpClient();
+                using HttpResponseMessage response = await client.GetAsync(GetYouTubeSubsUrl(token));
                 HasNetConnection = response.IsSuccessStatusCode;
 
                 if (HasNetConnection)
@@ -33,8 +33,8 @@ namespace Guardian.PCL.Business
 
             try
             {
-                HttpClient client = new HttpClient();
-                HttpResponseMessage response = await client.GetAsync(GetYouTubeLikedVidUrl(token));
+                using HttpClient client = new HttpClient();
+                using HttpResponseMessage response = await client.GetAsync(GetYouTubeLikedVidUrl(token));
                 HasNetConnection = response.IsSuccessStatusCode;
 
                 if (HasNetConnection)

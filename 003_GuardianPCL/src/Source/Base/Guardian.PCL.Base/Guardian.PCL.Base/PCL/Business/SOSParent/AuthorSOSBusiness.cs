@@ -61,7 +61,7 @@ namespace Guardian.PCL.Business.SOSParent
             try
             {
                 HttpResponseMessage response = await GuardianHttpClient.GetAsync(
-                    "api/authorsos/name/" + name);
+                    "api/authorsos/name/" + Uri.EscapeDataString(name));
 
                 HasNetConnection = response.IsSuccessStatusCode;
 
