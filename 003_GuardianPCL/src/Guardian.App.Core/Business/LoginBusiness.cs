@@ -29,6 +29,7 @@ namespace Guardian.PCL.Business
                     {
                         return await ValidateAndLogAccess(model);
                     }   
+                    returnModel.IsError = true;
                 }
             }
             catch (Exception e)
