@@ -53,6 +53,15 @@ public class AlertsChatTests(ApiFixture api)
         Assert.Contains($"[toast] {AppResources.ToastInactive} 👍", Phone.Do("toggle SwImproperContent"));
         Assert.Contains("0: Davi | Instalou Jogo X", Phone.Do("tab TabView 1"));
         Assert.Equal(new[] { Alert.InstalledApps, Alert.Battery }, (await ChildBusiness.GetById(child._id)).AppLock.ActiveAlerts);
+        api.Stop();
+        try
+        {
+            Assert.Contains("[toast] " + AppResources.AlertTextAnErrorOcurredWhenSave, Phone.Do("tab TabView 0", "toggle SwScreeTime")); // not saved: not said to be
+        }
+        finally
+        {
+            api.Start();
+        }
         Assert.Contains("== AlertHubTutorial", Phone.Do("tap \"Tutorial\""));
     }
 
@@ -105,6 +114,25 @@ public class AlertsChatTests(ApiFixture api)
         var stored = await ChatMessageBusiness.GetChatMessageByFilter(new ChatFilterModel { ChildId = child._id });
         Assert.Equal(new[] { "Parent: Oi, filho", "Parent: Tudo bem?", "Child: Tudo, pai!" }, stored.Select(m => m.Type + ": " + m.Message.DecryptString()));
         Assert.Contains("2: Filho | Tudo, pai!", Phone.Do("back", "tap \"Chat\"")); // opened again: the last 30 days
+    }
+
+    [Fact]
+    public async Task AChatOpenedOfflineLoadsOnceTheApiIsBack()
+    {
+        var (parent, child) = await Family();
+        Phone.Start(loggedIn: parent);
+        Phone.Do("item lstChildren 0");
+        api.Stop();
+        try
+        {
+            Assert.Contains("[toast] " + AppResources.ToastNoNetConnection, Phone.Do("tap \"Chat\""));
+        }
+        finally
+        {
+            api.Start();
+        }
+        await api.Send("api/chatmessage", new { ChildId = child._id, ParentId = parent._id, Type = "Child", Message = "Voltei".EncryptString() });
+        Assert.Contains("0: Filho | Voltei", Until("Filho", "show"));
     }
 
     static string AskToRate(ParentModel parent)

@@ -114,10 +114,14 @@ namespace Guardian
 					if (!alert.IsEnabled)
 						activeAlerts.Remove(alert.AlertName);
 				}
-				else
+				else if (alert.IsEnabled)
 					activeAlerts.Add(alert.AlertName);
 
-				ChildBusiness.Save(_childModel);
+				if (string.IsNullOrEmpty(await ChildBusiness.Save(_childModel)))
+				{
+					_toast.shortAlert(AppResources.AlertTextAnErrorOcurredWhenSave);
+					return;
+				}
 				SessionManager.UpdateChildInSession(_childModel);
 
 				_toast.shortAlert((alert.IsEnabled ? AppResources.ToastActived : AppResources.ToastInactive) + " 👍");

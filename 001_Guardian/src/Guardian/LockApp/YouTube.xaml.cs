@@ -416,6 +416,7 @@ namespace Guardian
                     if (Device.RuntimePlatform == Device.iOS)
                     {
                         StkPermission.IsVisible = StkThree.IsVisible = false;
+                        await LoadSubs();
                         await LoadVideos();
                     }
                 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using Guardian.PCL.Business;
 using Guardian.PCL.Enums;
@@ -69,16 +70,19 @@ namespace Guardian
                         InsertDate = DateTime.Now
                     };
 
-                    await ChatMessageBusiness.Save(message);
+                    if (string.IsNullOrEmpty(await ChatMessageBusiness.Save(message)))
+                    {
+                        _toast.shortAlert(AppResources.AlertTextAnErrorOcurredWhenSave);
+                        return;
+                    }
 
                     Messages.Add(message);
+                    OutGoingText = string.Empty;
                 }
                 catch (Exception exc)
                 {
                     SessionManager.CheckNetThenLog(exc, nameof(MainChatViewModel) + ".SendCommand");
                 }
-
-                OutGoingText = string.Empty;
             });
         }
 
@@ -91,7 +95,7 @@ namespace Guardian
         }
         public ICommand SendCommand { get; set; }
 
-        private async void LoadChat()
+        private async Task LoadChat()
         {
             try
             {
@@ -133,6 +137,9 @@ namespace Guardian
 
         private async void PerformServiceLoop()
         {
+            if (IsBusy)
+                return;
+            IsBusy = true;
             try
             {
                 try
@@ -150,6 +157,12 @@ namespace Guardian
                     return;
                 }
 
+                if (_filter == null)
+                {
+                    await LoadChat();
+                    return;
+                }
+
                 _filter.Type = ChatMessageType.Child;
                 var messages = await ChatMessageBusiness.GetChatMessageByFilter(_filter);
 
@@ -162,6 +175,10 @@ namespace Guardian
             catch (Exception exc)
             {
                 SessionManager.CheckNetThenLog(exc, nameof(MainChatViewModel) + ".PerformServiceLoop");
+            }
+            finally
+            {
+                IsBusy = false;
             }
         }
 

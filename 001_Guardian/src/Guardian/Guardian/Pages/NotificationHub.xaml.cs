@@ -63,6 +63,11 @@ namespace Guardian
 
                 var id = ((Button)sender)?.CommandParameter?.ToString();
                 var action = await NotificationBusiness.DeleteById(id);
+                if (!action)
+                {
+                    _toast.shortAlert(AppResources.NotificationHubNotificationDeletedError);
+                    return;
+                }
 
                 //remove item from the list and show a toast
                 var item = _notifications.FirstOrDefault(n => n._id == id);

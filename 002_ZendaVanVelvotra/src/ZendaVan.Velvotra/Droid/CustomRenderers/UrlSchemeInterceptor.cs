@@ -39,6 +39,7 @@ namespace Guardian.Droid
             }
             catch (Exception)
             {
+                Finish();
             }
         }
     }
