@@ -89,13 +89,13 @@ namespace Guardian
 					case "05":
 					case "07":
 					case "08":
-					case "09":
+					case "10":
 					case "12":
 						birthDay.ItemsSource = days;
 						birthDay.SelectedItem = selectedDay;
 						break;
 					case "02":
-						if (DateTime.IsLeapYear(Convert.ToInt32(DateTime.Now.ToString("yyyy"))))
+						if (birthYear.SelectedItem == null || DateTime.IsLeapYear(Convert.ToInt32(birthYear.SelectedItem)))
 						{
 							days.Remove("30");
 							days.Remove("31");
@@ -150,7 +150,11 @@ namespace Guardian
 
 				var isConnected = await SessionManager.CheckNetThenShowToast();
 
-				if (!isConnected) return;
+				if (!isConnected)
+				{
+					_canExecute = true;
+					return;
+				}
 
 				var valid = await ValidateForm();
 				if (!valid) return;
@@ -173,6 +177,7 @@ namespace Guardian
 						}
 					}
 			
+					_canExecute = true;
 					return;
 				}
 
@@ -207,6 +212,8 @@ namespace Guardian
 				}
 				else
 				{
+					child?.Devices?.Remove(_deviceModel);
+					_canExecute = true;
 					await DisplayAlert(AppResources.AlertTitleErrorOops, AppResources.NewProfileAlertUnableToSaveDevice, AppResources.AlertBtnOk);
 				}
 			}
@@ -248,7 +255,11 @@ namespace Guardian
 
 				var isConnected = await SessionManager.CheckNetThenShowToast();
 
-				if (!isConnected) return;
+				if (!isConnected)
+				{
+					_canExecute = true;
+					return;
+				}
 
 				var valid = await ValidateForm();
 				if (!valid) return;
@@ -271,6 +282,7 @@ namespace Guardian
 						}
 					}
 
+					_canExecute = true;
 					return;
 				}
 
@@ -324,6 +336,7 @@ namespace Guardian
 				}
 				else
 				{
+					_canExecute = true;
 					await DisplayAlert(AppResources.AlertTitleErrorOops, AppResources.NewProfileAlertUnableToSaveChild, AppResources.AlertBtnOk);
 				}
 			}
@@ -395,7 +408,7 @@ namespace Guardian
 			{
 				LoadingImage.IsVisible = true;
 
-				var picture = await DependencyService.Get<IPicturePicker>().GetImageStreamAsync();
+				using var picture = await DependencyService.Get<IPicturePicker>().GetImageStreamAsync();
 
 				if (picture != null)
 				{

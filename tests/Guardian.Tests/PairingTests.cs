@@ -57,12 +57,14 @@ public class PairingTests(ApiFixture api)
         Assert.Contains(AppResources.NewProfileWhoUseThisDevice, Phone.Do($"scan {{\"_id\":\"{id}\",\"IMEI\":\"35{code}\"}}"));
         Assert.Contains(AppResources.NewProfileAlertFillChildName, Phone.Do("type deviceName Celular do Pedro", "tap btnSave"));
         Assert.Contains("WAITING: galeria", Phone.Do("answer OK", "type childName Pedro", "pick childGen 1", "pick birthDay 13", "pick birthMonth 2", "pick birthYear 3", "tap childPicture"));
-        Phone.Do($"pickimage {photo}", "tap btnSave");
+        Assert.Contains("birthDay has no item 31", Phone.Do($"pickimage {photo}", "pick birthMonth 8", "pick birthDay \"31\"")); // September has 30 days
+        Phone.Do("pick birthMonth 9", "pick birthDay \"31\"", "tap btnSave");
         Assert.Contains("0: Guardian | [swApp] Switch: off", Phone.Do("answer OK", "answer Entendi"));
         Assert.Contains(AppResources.AlertTextDataSaved, Phone.Do("toggle swApp", "tap \"Salvar\"", "answer Legal!"));
 
         var child = (await ParentBusiness.GetByEmail(parent.Email)).Childs.Single();
         Assert.Equal(("Pedro", "Masculino"), (child.Name.DecryptString(), child.Gender.DecryptString()));
+        Assert.Equal((10, 31), (child.BirthDay.Value.Month, child.BirthDay.Value.Day));
         Assert.Equal(("Celular do Pedro", id), (child.Devices.Single().Model, child.Devices.Single()._id));
         Assert.Equal("Celular do Pedro", (await DeviceBusiness.GetById(id)).Model);
         Assert.Equal(File.ReadAllBytes(photo), await api.Http.GetByteArrayAsync("images/" + child.ProfilePictureName));
@@ -114,14 +116,16 @@ public class PairingTests(ApiFixture api)
         var parent = await Phone.SignUp("Ana Lima");
         var (phone, tablet) = ((await ChildPhone()).Id, (await ChildPhone()).Id);
         await DeviceBusiness.UpdateModelById(new DeviceModel { _id = phone, Model = "Celular" });
+        await DeviceBusiness.UpdateModelById(new DeviceModel { _id = tablet, Model = "Tablet" });
         var child = await Child(parent, phone, tablet);
         Phone.Start(loggedIn: parent);
 
-        Phone.Do("item lstChildren 0", Profile, "tap \"Lapis.png\"");
-        Assert.Contains(AppResources.ConfigFilhoToastFillName, Phone.Do("type \"Celular\"#1 \"\"", "tap \"OK\""));
+        Assert.DoesNotContain("Label: Celular", Phone.Do("item lstChildren 0", Profile, "tap \"Lapis.png\"")); // the tapped device's row is edited
+        Assert.Contains(AppResources.ConfigFilhoToastFillName, Phone.Do("type \"Celular\" \"\"", "tap \"OK\""));
         Phone.Do("tap \"Lapis.png\"");
-        Assert.Contains(AppResources.ConfigFilhoToastDeviceNameALtered, Phone.Do("type \"Celular\"#1 Celular da Bia", "tap \"OK\""));
+        Assert.Contains(AppResources.ConfigFilhoToastDeviceNameALtered, Phone.Do("type \"Celular\" Celular da Bia", "tap \"OK\""));
         Assert.Equal("Celular da Bia", (await DeviceBusiness.GetById(phone)).Model.DecryptString());
+        Assert.DoesNotContain("Label: Tablet", Phone.Do("tap \"Lapis.png\"#1")); // each device has its own row
 
         Assert.Contains(AppResources.ConfigFilhoAlertExcludeDevice, Phone.Do("tap \"lixo27x27.png\"#1", "answer Sim"));
         Assert.Null(await DeviceBusiness.GetById(tablet));
@@ -182,6 +186,7 @@ public class PairingTests(ApiFixture api)
         Phone.Do(TypeCode(code));
         Phone.Do("tap btnValidar", "type childName Caio", "pick childGen 1", "pick birthDay 1", "pick birthMonth 1", "pick birthYear 1", "type deviceName Tablet");
         Assert.Contains($"{AppResources.NewProfileAlertPlanRestriction} 2 {AppResources.NewProfileAlertPlanRestriction2}", Phone.Do("tap btnSave"));
+        Assert.Contains(AppResources.NewProfileAlertPlanRestriction, Phone.Do("answer Não", "tap btnSave")); // asked again after a refusal
         Assert.Contains("== ChoosePayment", Phone.Do("answer Sim"));
         Assert.Single((await ParentBusiness.GetByEmail(parent.Email)).Childs);
     }

@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using System.Linq;
 using System.Collections.Generic;
+using System.Globalization;
 using Guardian.Shared;
 using Guardian.Shared.Helpers;
 using Guardian.Resources;
@@ -20,7 +21,7 @@ namespace Guardian
 {
     public partial class ConfigFilho : ContentPage
     {
-        readonly StackLayout _stkDevice = new StackLayout { Orientation = StackOrientation.Horizontal };
+        StackLayout _stkDevice = new StackLayout { Orientation = StackOrientation.Horizontal };
 
         private readonly string _childId;
 
@@ -95,6 +96,9 @@ namespace Guardian
 
             foreach (var device in _childModel.Devices)
             {
+                // uma linha por device
+                _stkDevice = new StackLayout { Orientation = StackOrientation.Horizontal };
+
                 // botao excluir device
                 var btnRemoveDevice = new Button
                 {
@@ -179,6 +183,12 @@ namespace Guardian
 
             }
 
+            // os controles da linha do device tocado
+            var linha = (StackLayout)((Button)sender).Parent;
+            _alterDeviceName = (Entry)linha.Children[0];
+            _lblDeviceName = (Label)linha.Children[1];
+            _ok = (Button)linha.Children[2];
+
             _lblDeviceName.IsVisible = false;
             _alterDeviceName.IsVisible = _ok.IsVisible = true;
             _alterDeviceName.Text = _deviceModel.Model.DecryptString();
@@ -198,6 +208,7 @@ namespace Guardian
                 return;
             }
 
+            var nomeAnterior = _deviceModel.Model;
             _deviceModel.Model = _alterDeviceName.Text.EncryptString();
             var saveOk = await DeviceBusiness.UpdateModelById(_deviceModel);
             if (saveOk)
@@ -206,12 +217,13 @@ namespace Guardian
             if (saveOk)
             {
                 SessionManager.UpdateChildInSession(_childModel);
+                DependencyService.Get<IToastMessage>().shortAlert(AppResources.ConfigFilhoToastDeviceNameALtered);
             }
             else
             {
+                _deviceModel.Model = nomeAnterior;
                 DependencyService.Get<IToastMessage>().longAlert(AppResources.ConfigFilhoToastCouldNotUpdate);
             }
-            DependencyService.Get<IToastMessage>().shortAlert(AppResources.ConfigFilhoToastDeviceNameALtered);
 
             ListDevices();
         }
@@ -244,7 +256,7 @@ namespace Guardian
                     stkDefault.IsVisible = false;
 
 
-                    string birthDate = childBirthDay.Text;
+                    string birthDate = _childModel.BirthDay.Value.AddDays(-1).ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
                     birthDay.SelectedItem = birthDate.Substring(0, 2);
                     birthMonth.SelectedItem = birthDate.Substring(3, 2);
                     birthYear.SelectedItem = birthDate.Substring(6, 4);
@@ -283,7 +295,7 @@ namespace Guardian
                         birthDay.SelectedItem = selectDay;
                         break;
                     case "02":
-                        if (DateTime.IsLeapYear(Convert.ToInt32(DateTime.Now.ToString("yyyy"))))
+                        if (birthYear.SelectedItem == null || DateTime.IsLeapYear(Convert.ToInt32(birthYear.SelectedItem)))
                         {
                             days.Remove("30");
                             days.Remove("31");
@@ -330,14 +342,13 @@ namespace Guardian
                 if (!await SessionManager.CheckNetThenShowToast())
                     return;
 
-                childName.Text = childName2.Text = editName.Text;
-                _childModel.Name = editName.Text.EncryptString();
-
                 if (!DateTime.TryParse(birthYear.SelectedItem + "/" + birthMonth.SelectedItem + "/" + birthDay.SelectedItem, out DateTime birthDate))
                 {
                     await DisplayAlert(AppResources.AlertTitleAdvise, AppResources.MyAccountAlertTextInvalidBirth, AppResources.AlertBtnOk);
                     return;
                 }
+                childName.Text = childName2.Text = editName.Text;
+                _childModel.Name = editName.Text.EncryptString();
                 _childModel.BirthDay = new DateTime(Convert.ToInt32(birthYear.SelectedItem), Convert.ToInt32(birthMonth.SelectedItem), Convert.ToInt32(birthDay.SelectedItem));
                 _childModel.BirthDay = birthDate.AddDays(1);
                 childBirthDay.Text = birthDate.ToString("dd/MM/yyyy");
@@ -376,7 +387,7 @@ namespace Guardian
                     await CrossPermissions.Current.RequestPermissionsAsync(Permission.Photos);
                 }
 
-                var imageSoure = await DependencyService.Get<IPicturePicker>().GetImageStreamAsync();
+                using var imageSoure = await DependencyService.Get<IPicturePicker>().GetImageStreamAsync();
                 LoadingImage.IsVisible = true;
                 if (imageSoure == null)
                     return;
