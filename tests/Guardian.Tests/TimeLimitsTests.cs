@@ -98,6 +98,30 @@ public class TimeLimitsTests
         Assert.Contains(AppResources.TimeLimitAlertDelete, Phone.Do("answer Sim"));
         Assert.Contains("ListView: 4 items", Phone.Do("answer OK"));
         Assert.Null(await Routine(childId, "Escola e tarefas"));
+
+        Assert.Contains("[toast] " + AppResources.ToastActived, Phone.Do("toggle swActive#0"));
+        Assert.True((await Routine(childId, AppResources.TimeSleep)).IsActive);
+    }
+
+    [Fact]
+    public async Task RoutinesKeepTheirLockModeAndAChildWithoutDeviceHasNoBrowsers()
+    {
+        var (parent, childId) = await ParentWithChild();
+        await ChildBusiness.Save(new ChildModel { ParentId = parent._id, Name = "Bia".EncryptString() });
+        OpenRoutines(parent);
+
+        // the all-locked sleep default edited without choosing apps again stays all locked; a new routine then asks for its apps
+        Assert.Contains("0: Hora de Dormir | 21:00 | 07:00", Phone.Do("tap btnEdit#0", "time endTime 07:00", "tap \"Salvar\""));
+        Assert.True((await Routine(childId, AppResources.TimeSleep)).IsAllLocked);
+        var alert = Phone.Do("tap arrow", "type txtTitulo Leitura", "time startTime 19:00", "time endTime 20:00", "tap Tuesday", "tap \"Salvar\"");
+        Assert.Contains($"ALERT: {AppResources.AlertTitleErrorOops} / {AppResources.TimeLimitAlertSelectaAppsToLock}", alert);
+        Assert.Null(await Routine(childId, "Leitura"));
+
+        // Bia has no device: the browsers tab says so
+        Phone.Do("answer OK", "back", "item lstChildren 1", "tap btnLimiteOnboarding");
+        Phone.Do(OnboardingButtons.Select(b => "tap btnOnboard" + b).ToArray());
+        var browsers = Phone.Do("tap arrow", "tap btnConfigBlocks", "answer Escolher apps", "tap btn_Browsers");
+        Assert.Contains($"[lblThereIsNoBrowser] Label: {AppResources.TimeLimitNoDevice} Bia.", browsers);
     }
 
     [Fact]
@@ -159,5 +183,9 @@ public class TimeLimitsTests
         Thread.Sleep(1200);
         Assert.Contains("[lProgress] SfLinearProgressBar: [#########-] 99%", Phone.Do("show"));
         Assert.Contains("== EmergencyUnlokTutorial", Phone.Do("tap \"Tutorial\""));
+        // back from the tutorial the countdown goes on (a tick a second, 1/300 each)
+        var screenAfter = Phone.Do("back");
+        for (var i = 0; i < 3; i++) { Thread.Sleep(1100); screenAfter = Phone.Do("show"); }
+        Assert.Matches(@"\[lProgress\] SfLinearProgressBar: \[#########-\] 9[0-8]%", screenAfter);
     }
 }

@@ -13,6 +13,7 @@ namespace Guardian
         private readonly Helper _helper = new Helper();
 
         private bool _continueServiceLoop = true;
+        private int _serviceLoop;
         private static double _maxSeconds = 0;
         private static double _currentSeconds = 0;
 
@@ -34,8 +35,11 @@ namespace Guardian
         private void StartServiceLoop()
         {
             _continueServiceLoop = true;
+            var serviceLoop = ++_serviceLoop;
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
+                if (serviceLoop != _serviceLoop)
+                    return false; // a newer loop counts down
                 Device.BeginInvokeOnMainThread(PerformServiceLoop);
                 return _continueServiceLoop; // True = Repeat again, False = Stop the timer
             });
@@ -64,6 +68,13 @@ namespace Guardian
             {
                 // ignored
             }
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            if (!_continueServiceLoop)
+                StartServiceLoop();
         }
 
         protected override void OnDisappearing()

@@ -186,8 +186,7 @@ public partial class LimiteTempo : ContentPage {
     _pageIsLoaded = isLoaded;
   }
   private async void Switch_Toggled(object sender, ToggledEventArgs e) {
-    if (_timeLimitCount == _timeLimitQuantity &&
-        Device.RuntimePlatform == Device.Android) {
+    if (_timeLimitCount == _timeLimitQuantity) {
       if (await TimeLimitBusiness.UpdateTimeLimits(_timeLimitList))
         _toast.shortAlert(
             (e.Value ? AppResources.ToastActived : AppResources.ToastInactive) ?? "");
@@ -235,7 +234,7 @@ public partial class LimiteTempo : ContentPage {
     try {
       listLimiteTempo.ItemsSource = string.Empty;
       var updatedList = new List<TimeLimitModel>();
-      if (_timeLimitList.Count > 0) {
+      if (_timeLimitList?.Count > 0) {
         updatedList = _timeLimitList.FindAll(x =>
                                                  x.UsageLimit == 0 &&
                                                  !(x.StartTime == string.Empty));
@@ -251,6 +250,7 @@ public partial class LimiteTempo : ContentPage {
       }
       _timeLimitQuantity =
           updatedList.FindAll(x => (bool)x.IsActive == true).Count;
+      _timeLimitCount = 0;
       listLimiteTempo.ItemsSource = updatedList;
       stackNewLimite.IsVisible =
           stackBloqueios.IsVisible = false;
@@ -285,10 +285,12 @@ public partial class LimiteTempo : ContentPage {
         startTime.Time =TimeSpan.Zero;
         endTime.Time =TimeSpan.Zero;
         stackBloqueios.IsVisible =false;
+        _isAllLocked = false;
         _timeLimit = new TimeLimitModel();
         _apps =null;
       } else {
         txtTitulo.Text = _timeLimit.Title;
+        _isAllLocked = _timeLimit.IsAllLocked;
         startTime.Time = TimeSpan.Parse(_timeLimit.StartTime);
         endTime.Time = TimeSpan.Parse(_timeLimit.EndTime);
         foreach (string child in _timeLimit.DaysOfWeek) {
@@ -493,7 +495,7 @@ public partial class LimiteTempo : ContentPage {
       if (!string.IsNullOrWhiteSpace(savedId)) {
         if (_isNew) {
           _timeLimit._id = savedId;
-          _timeLimitList.Add(_timeLimit);
+          (_timeLimitList ??= new List<TimeLimitModel>()).Add(_timeLimit);
         }
         ShowUpdatedList();
         arrow.Source = "ic_add_white_18dp.png";
@@ -621,9 +623,9 @@ public partial class LimiteTempo : ContentPage {
     }
   }
   private void btn_Browsers_Clicked(object sender, EventArgs e) {
-    _browserApps = _apps.FindAll(f =>
+    _browserApps = _apps?.FindAll(f =>
                                      f.Category == AppCategory.Browser);
-    if (_browserApps.Count > 0) {
+    if (_browserApps?.Count > 0) {
       foreach (AppModel t in _browserApps) {
         t.Name = t.Name.DecryptString();
       }
@@ -638,7 +640,7 @@ public partial class LimiteTempo : ContentPage {
             btn_Seguranca.BackgroundColor =
                 btn_Block.BackgroundColor = Color.FromHex("#383737");
     btn_Browsers.BackgroundColor = Color.FromHex("#ab2bb5");
-    AnalyticsService.TrackEvent(PageCategory.TimeLimit, $"{EventCategory.BlockAppsClicked}");
+    AnalyticsService.TrackEvent(PageCategory.TimeLimit, $"Navegadores {EventCategory.Clicked}");
   }
   private async void ToolbarItemHome_Clicked(object sender, EventArgs e) {
     await Navigation.PopToRootAsync();

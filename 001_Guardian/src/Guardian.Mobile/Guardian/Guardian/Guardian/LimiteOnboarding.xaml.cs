@@ -297,7 +297,7 @@ namespace Guardian
                         imgcreateroutine.Opacity = 0;
 
                         new Animation(v => progress10.WidthRequest = v,
-                                Device.Idiom != TargetIdiom.Tablet ? 350 : 420,
+                                Device.Idiom != TargetIdiom.Tablet ? 350 : 440,
                                 Device.Idiom != TargetIdiom.Tablet ? 380 : 480).
                             Commit(this, "step11", 16, 300, Easing.CubicIn);
 
