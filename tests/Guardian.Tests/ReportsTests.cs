@@ -19,9 +19,9 @@ public class ReportsTests(ApiFixture api)
     static long Min(int minutes) => minutes * 60_000L;
 
     // an app as the child's phone reports it, with its minutes of use today, this week and this month
-    static object App(string name, int day, int week, int month) => new
+    static object App(string name, int day, int week, int month, string package = null) => new
     {
-        Name = name, PackageName = "com." + name.ToLower(),
+        Name = name, PackageName = package ?? "com." + name.ToLower(),
         Usage = new[] { new { Interval = "Daily", TimeUsed = Min(day) }, new { Interval = "Weekly", TimeUsed = Min(week) }, new { Interval = "Monthly", TimeUsed = Min(month) } }
     };
 
@@ -80,6 +80,19 @@ public class ReportsTests(ApiFixture api)
         Assert.Contains("[lblMonthlyTotalTime] Label: Total: 5 horas", Phone.Do("back", "tab 2"));
         Assert.Contains("0: YouTube: 2h 30min", Phone.Do("tap BtnShowAllMonthly"));
         Assert.Contains("O aparelho do seu filho envia o tempo de uso", Phone.Do("back", "tap \"Tutorial\"", "tap \"Como funciona\""));
+    }
+
+    [Fact]
+    public async Task OthersCountsEveryAppAfterTheTopThreeThoughTwoShareAName()
+    {
+        var parent = await Phone.SignUp("Ana");
+        await Child(parent, "Davi", await ChildPhone("Celular do Davi", TwoDays.Append(App("Mensagens", 10, 30, 30)).Append(App("Mensagens", 5, 20, 20, "com.samsung.android.messaging")).ToArray()));
+        Phone.Start(loggedIn: parent);
+
+        // Chrome and the two Mensagens: 25 min today, 1h 20min this week and this month
+        Assert.Contains("Roblox=1200000, Outros=1500000;", Phone.Do("item lstChildren 0", "tap btnAppsUsage"));
+        Assert.Contains("WhatsApp=3600000, Outros=4800000;", Phone.Do("tab 1"));
+        Assert.Contains("WhatsApp=3600000, Outros=4800000;", Phone.Do("tab 2"));
     }
 
     [Fact]
@@ -212,5 +225,21 @@ public class ReportsTests(ApiFixture api)
         var again = Phone.Do("tap btnLocation");
         Assert.DoesNotContain("ALERT", again);
         Assert.Contains("[lblSelectedTime] Label: 10 min", again);
+    }
+
+    [Fact]
+    public async Task LeavingTheMapWhoseIntervalCouldNotBeShownKeepsTheChildrensIntervals()
+    {
+        // Lia, just added, has no app lock yet, so the map can't show an interval
+        var parent = await Phone.SignUp("Ana");
+        var lia = new ChildModel { Name = "Lia".EncryptString(), ParentId = parent._id, ParentEmail = parent.Email, Devices = { await ChildPhone("Celular", latitude: -23.5) } };
+        await ChildBusiness.Save(lia);
+        var caio = await Child(parent, "Caio");
+        Phone.Start(loggedIn: parent);
+
+        Assert.DoesNotContain("slChoosenTime", Phone.Do("item lstChildren 0", "tap btnLocation", "answer " + AppResources.AlertBtnOk));
+        Phone.Do("back");
+        Assert.Equal(Min(5), (await ChildBusiness.GetById(caio._id)).AppLock.LocInterval);
+        Assert.Null((await ChildBusiness.GetById(lia._id)).AppLock);
     }
 }

@@ -28,6 +28,7 @@ namespace Guardian
 		private Position _childPositionBefore;
 		private double _maxChildDistance = 0.4;
 		private bool _continueServiceLoop = true;
+		private int _serviceLoopId;
 		private int _updateMapTime;
 		private bool _showWarningMessages = true;
 		private bool _frmUpdateTimeState;
@@ -117,8 +118,10 @@ namespace Guardian
 		private void StartServiceLoop()
 		{
 			_continueServiceLoop = true;
+			var loopId = ++_serviceLoopId;
 			Device.StartTimer(TimeSpan.FromSeconds(60), () =>
 			{
+				if (loopId != _serviceLoopId) return false;
 				Device.BeginInvokeOnMainThread(PerformServiceLoop);
 				return _continueServiceLoop;
 			});
@@ -201,9 +204,10 @@ namespace Guardian
 								if (cleanMap)
 								{
 									customMap.Pins.Clear(); 
+									customMap.CustomPins = new List<CustomPin>();
 									cleanMap = false;
 								}
-								customMap.CustomPins = new List<CustomPin> { childPin };
+								customMap.CustomPins.Add(childPin);
 								customMap.Pins.Add(childPin);
 							}
 						}
@@ -230,7 +234,9 @@ namespace Guardian
 
 			}
 			catch (Exception ex)
-			{ }
+			{
+				SessionManager.CheckNetThenLog(ex, "Location.UpdateChildsLocation", false);
+			}
 		}
 
 		private async void LoadMap()
@@ -382,9 +388,10 @@ namespace Guardian
 
 		protected override async void OnDisappearing()
 		{
-			var childs = _parentModel.Childs;
+			_continueServiceLoop = false;
+			var childs = _parentModel?.Childs;
 
-			if (childs == null) return;
+			if (childs == null || _updateMapTime == 0) return;
 			foreach (var child in childs)
 			{
 				var miliSegundos = _updateMapTime.ConvertMinuteToMilesecond();

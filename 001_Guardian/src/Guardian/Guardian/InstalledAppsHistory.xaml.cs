@@ -80,12 +80,12 @@ namespace Guardian
             bool showDaySeparator = false;
             bool showTodaySeparator = false;
             bool showYesterdaySeparator = false;
-            bool showEndSeparator = false;
+            DateTime? endSeparatorDay = null;
 
             foreach (var item in listHistory)
             {
                 string daySeparatorText = string.Empty;
-                switch ((DateTime.Now - item.InsertDate).Days)
+                switch ((DateTime.Today - item.InsertDate.Date).Days)
                 {
                     case 0:
                         if (!showTodaySeparator)
@@ -113,9 +113,10 @@ namespace Guardian
                         break;
                     default:
 
-                        if (!showEndSeparator)
+                        if (endSeparatorDay != item.InsertDate.Date)
                         {
-                            showEndSeparator = showDaySeparator = true;
+                            endSeparatorDay = item.InsertDate.Date;
+                            showDaySeparator = true;
                             daySeparatorText = item.InsertDate.ToString("dd/MM/yyyy");
                         }
                         else

@@ -214,7 +214,7 @@ namespace Guardian
 
                 //Limitado aos 3 primeiros
                 _dailyAppsChart = _dailyApps.Take(3).ToList();
-                var remainingApps = _dailyApps.Except(_dailyAppsChart, new AppNameComparer());
+                var remainingApps = _dailyApps.Skip(3);
 
                 var others = new AppUsageChartModel
                 {
@@ -292,8 +292,15 @@ namespace Guardian
 
                 _weeklyApps = _appsChart.FindAll(f => f.Interval == AppUsageType.Weekly).OrderByDescending(a => a.TimeUsed).ToList();
 
+                if (!_weeklyApps.Any())
+                {
+                    lblWeekly.Text = AppResources.CouldntObtainInformationOfDevice;
+
+                    return;
+                }
+
                 _weeklyAppsChart = _weeklyApps.Take(3).ToList();
-                var remainingApps = _weeklyApps.Except(_weeklyAppsChart, new AppNameComparer());
+                var remainingApps = _weeklyApps.Skip(3);
                 var others = new AppUsageChartModel
                 {
                     Name = AppResources.AppUsageOthers,
@@ -366,8 +373,15 @@ namespace Guardian
 
                 _monthlyApps = _appsChart.FindAll(f => f.Interval == AppUsageType.Monthly).OrderByDescending(a => a.TimeUsed).ToList();
 
+                if (!_monthlyApps.Any())
+                {
+                    lblMonthly.Text = AppResources.CouldntObtainInformationOfDevice;
+
+                    return;
+                }
+
                 _monthlyAppsChart = _monthlyApps.Take(3).ToList();
-                var remainingApps = _monthlyApps.Except(_monthlyAppsChart, new AppNameComparer());
+                var remainingApps = _monthlyApps.Skip(3);
                 var others = new AppUsageChartModel
                 {
                     Name = AppResources.AppUsageOthers,

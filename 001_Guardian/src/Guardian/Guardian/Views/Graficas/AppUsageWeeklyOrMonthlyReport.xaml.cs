@@ -87,7 +87,7 @@ namespace Guardian
                 }
 
                 MonthChart monthChart = _monthCharts[index];
-                TimeSpan time = TimeSpan.FromMilliseconds((monthChart.TimeUsed ?? 0) / DateTime.DaysInMonth(DateTime.Now.Year, Convert.ToInt32(monthChart.Month)));
+                TimeSpan time = TimeSpan.FromMilliseconds((monthChart.TimeUsed ?? 0) / DateTime.DaysInMonth(Convert.ToInt32(monthChart.Month) > DateTime.Now.Month ? DateTime.Now.Year - 1 : DateTime.Now.Year, Convert.ToInt32(monthChart.Month)));
 
                 if (time.Days > 0)
                 {
@@ -136,7 +136,7 @@ namespace Guardian
 
                 foreach (MonthChart monthChart in data)
                 {
-                    TimeSpan time = TimeSpan.FromMilliseconds((monthChart.TimeUsed ?? 0) / DateTime.DaysInMonth(DateTime.Now.Year, Convert.ToInt32(monthChart.Month)));
+                    TimeSpan time = TimeSpan.FromMilliseconds((monthChart.TimeUsed ?? 0) / DateTime.DaysInMonth(Convert.ToInt32(monthChart.Month) > DateTime.Now.Month ? DateTime.Now.Year - 1 : DateTime.Now.Year, Convert.ToInt32(monthChart.Month)));
                     monthChart.AverageTimeUsedByDay = time.TotalHours;
                 }
 

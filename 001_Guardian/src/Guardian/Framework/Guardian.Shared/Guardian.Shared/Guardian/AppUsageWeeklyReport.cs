@@ -82,7 +82,7 @@ namespace Guardian
 
                 if (_age != 0)
                 {
-                    var startYear = 2020;
+                    var startYear = DateTime.Now.Year;
 
                     birthday = new DateTime(startYear - _age, 12, 12);
                 }
@@ -115,6 +115,7 @@ namespace Guardian
 
                         if (String.IsNullOrEmpty(_usageStatus))
                         {
+                            Scale.Pointers.Clear();
                             Scale.Pointers.Add(GenerateSymbolPointer());
 
                             if (_averageTime <= 1)
@@ -161,6 +162,7 @@ namespace Guardian
 
                         if (String.IsNullOrEmpty(_usageStatus))
                         {
+                            Scale.Pointers.Clear();
                             Scale.Pointers.Add(GenerateSymbolPointer());
 
                             if (_averageTime <= 2)
@@ -168,7 +170,7 @@ namespace Guardian
                             else if (_averageTime > 2 && _averageTime < 3)
                                 lblIndexComment.Text = _childName + " " + AppResources.AppUsageWeekReportTimeExceeded;
                             else
-                                lblIndexComment.Text = _childName + " " + AppResources.AppUsageWeekReportBeyondExceeded + " " + _childName + AppResources.AppUsageWeekReportBeyond;
+                                lblIndexComment.Text = _childName + " " + AppResources.AppUsageWeekReportBeyondExceeded + " " + _childName + " " + AppResources.AppUsageWeekReportBeyond;
                             break;
 
                         }
@@ -203,6 +205,7 @@ namespace Guardian
 
                         if (String.IsNullOrEmpty(_usageStatus))
                         {
+                            Scale.Pointers.Clear();
                             Scale.Pointers.Add(GenerateSymbolPointer());
 
                             if (_averageTime <= 3)
@@ -233,9 +236,9 @@ namespace Guardian
                         break;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                SessionManager.CheckNetThenLog(ex, "AppUsageWeeklyReport.LoadIndex", false);
             }
         }
 
