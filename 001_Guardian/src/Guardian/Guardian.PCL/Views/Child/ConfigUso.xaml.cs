@@ -239,7 +239,7 @@ namespace Guardian
 				btn_Favorite.BackgroundColor = btn_AppsInstalados.BackgroundColor = btn_Seguranca.BackgroundColor = btn_Block.BackgroundColor = Color.FromHex("#383737");
 				btn_Browsers.BackgroundColor = Color.FromHex("#ab2bb5");
 
-				AnalyticsService.TrackEvent(PageCategory.LockApps, EventCategory.BlockAppsClicked);
+				AnalyticsService.TrackEvent(PageCategory.LockApps, $"Navegadores {EventCategory.Clicked}");
 			}
 			catch (Exception e)
 			{
