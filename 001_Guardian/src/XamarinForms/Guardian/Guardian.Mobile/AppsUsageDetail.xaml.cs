@@ -557,24 +557,5 @@ namespace Guardian
                 return false;
             }
         }
-
-        private class AppNameComparer : IEqualityComparer<AppUsageChartModel>
-        {
-            public int GetHashCode(AppUsageChartModel app)
-            {
-                return app.Name.GetHashCode();
-            }
-
-            public bool Equals(AppUsageChartModel x1, AppUsageChartModel x2)
-            {
-                if (object.ReferenceEquals(x1, x2))
-                    return true;
-                if (object.ReferenceEquals(x1, null) ||
-                    object.ReferenceEquals(x2, null))
-                    return false;
-
-                return x1.Name == x2.Name;
-            }
-        }
     }
 }
