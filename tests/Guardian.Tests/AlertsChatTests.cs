@@ -53,15 +53,7 @@ public class AlertsChatTests(ApiFixture api)
         Assert.Contains($"[toast] {AppResources.ToastInactive} 👍", Phone.Do("toggle SwImproperContent"));
         Assert.Contains("0: Davi | Instalou Jogo X", Phone.Do("tab TabView 1"));
         Assert.Equal(new[] { Alert.InstalledApps, Alert.Battery }, (await ChildBusiness.GetById(child._id)).AppLock.ActiveAlerts);
-        api.Stop();
-        try
-        {
-            Assert.Contains("[toast] " + AppResources.AlertTextAnErrorOcurredWhenSave, Phone.Do("tab TabView 0", "toggle SwScreeTime")); // not saved: not said to be
-        }
-        finally
-        {
-            api.Start();
-        }
+        Assert.Contains("[toast] " + AppResources.AlertTextAnErrorOcurredWhenSave, api.Offline(() => Phone.Do("tab TabView 0", "toggle SwScreeTime"))); // not saved: not said to be
         Assert.Contains("== AlertHubTutorial", Phone.Do("tap \"Tutorial\""));
     }
 
@@ -122,15 +114,7 @@ public class AlertsChatTests(ApiFixture api)
         var (parent, child) = await Family();
         Phone.Start(loggedIn: parent);
         Phone.Do("item lstChildren 0");
-        api.Stop();
-        try
-        {
-            Assert.Contains("[toast] " + AppResources.ToastNoNetConnection, Phone.Do("tap \"Chat\""));
-        }
-        finally
-        {
-            api.Start();
-        }
+        Assert.Contains("[toast] " + AppResources.ToastNoNetConnection, api.Offline(() => Phone.Do("tap \"Chat\"")));
         await api.Send("api/chatmessage", new { ChildId = child._id, ParentId = parent._id, Type = "Child", Message = "Voltei".EncryptString() });
         Assert.Contains("0: Filho | Voltei", Until("Filho", "show"));
     }

@@ -46,6 +46,20 @@ public sealed class ApiFixture : IDisposable
 
     public void Stop() { GuardianApiServer.Stop(app); app = null; }
 
+    // what the phone shows while the API is down; the API is started again after
+    public T Offline<T>(Func<T> step)
+    {
+        Stop();
+        try
+        {
+            return step();
+        }
+        finally
+        {
+            Start();
+        }
+    }
+
     // GET path, or POST body to it; the JSON reply, or the text one
     public async Task<JToken> Send(string path, object body = null)
     {

@@ -76,16 +76,9 @@ public class AppStartTests(ApiFixture api)
     [Fact]
     public void NoNetConnectionRetriesIntoTheAppWhenTheApiIsBack()
     {
-        api.Stop();
-        try
-        {
-            Assert.Contains("== NoNetConnection", Phone.Start());
-            Assert.Contains("== NoNetConnection", Phone.Do("tap btn_Retry_Connection"));
-        }
-        finally
-        {
-            api.Start();
-        }
+        var (started, retried) = api.Offline(() => (Phone.Start(), Phone.Do("tap btn_Retry_Connection")));
+        Assert.Contains("== NoNetConnection", started);
+        Assert.Contains("== NoNetConnection", retried);
         Assert.Contains("== ScreenParent", Phone.Do("tap btn_Retry_Connection"));
     }
 
