@@ -1,5 +1,5 @@
 // Stands in for the Guardian REST API (the real server can't be had here): an in-memory ASP.NET Core
-// minimal API serving the routes that 003_GuardianPCL's business classes call, the calling-code, YouTube Data
+// minimal API serving the routes that Guardian.PCL's business classes call, the calling-code, YouTube Data
 // and OAuth token routes that BaseBusiness's URL helpers point at it, and test hooks (api/test/...).
 // Documents are kept as loose JSON in Newtonsoft's shapes (PascalCase names, "_id" string ids, ISO dates).
 using System;

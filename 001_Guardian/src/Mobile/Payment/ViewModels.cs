@@ -1,2 +1,0 @@
-// AppPayment2 imports this namespace but uses none of its members
-namespace Guardian.PCL.ViewModels { }
