@@ -36,7 +36,7 @@ namespace Guardian.PCL.Business
             try
             {
                 var content = new StringContent(JsonConvert.SerializeObject(model), Encoding.UTF8, "application/json");
-                HttpResponseMessage response = await GuardianHttpClient.PostAsync("api/devicelog", content);
+                await GuardianHttpClient.PostAsync("api/devicelog", content);
             }
             catch (Exception) { }
         }

@@ -15,7 +15,7 @@ namespace Guardian.PCL.Business
             try
             {
                 var httpContent = new StringContent(JsonConvert.SerializeObject(model), Encoding.UTF8, "application/json");
-                var httpResponse = await GuardianHttpClient.PostAsync("api/locklog", httpContent);
+                await GuardianHttpClient.PostAsync("api/locklog", httpContent);
             }
             catch (Exception e)
             {
