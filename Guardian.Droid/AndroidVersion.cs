@@ -7,26 +7,18 @@ namespace Guardian.Droid
     {
         public int GetBuild()
         {
-            var buildVersion = 0;
-
             var context = Android.App.Application.Context;
             var packageInfo = context.PackageManager.GetPackageInfo(
                 context.PackageName, 0);
-            buildVersion = packageInfo.VersionCode;
-
-            return buildVersion;
+            return packageInfo.VersionCode;
         }
 
         public string GetVersion()
         {
-            string version = string.Empty;
-
             var context = Android.App.Application.Context;
             var packageInfo = context.PackageManager.GetPackageInfo(
                 context.PackageName, 0);
-            version = packageInfo.VersionName;
-
-            return version;
+            return packageInfo.VersionName;
         }
 
         public string GetPackageName()
