@@ -23,7 +23,7 @@ namespace Guardian.Helpers
         {
             var locked = apps?.Count(a => a.IsLocked) ?? 0;
             var unlocked = (apps?.Count ?? 0) - locked;
-            return locked == unlocked ? (bool?)null : locked > unlocked;
+            return locked == unlocked ? null : locked > unlocked;
         }
 
         // The emergency unlock keys that the child's phone checks (EmergencyUnlockType): six digits from the parent's

@@ -67,7 +67,7 @@ namespace Guardian.Helpers
                 }
                 else if (parentModel.IsPremium || Device.RuntimePlatform != "iOS")
                 {
-                    Application.Current.MainPage = new NavigationPage((!parentModel.MustChangePwd) ? new NewHome() as Page : new NovaSenha())
+                    Application.Current.MainPage = new NavigationPage((!parentModel.MustChangePwd) ? new NewHome() : new NovaSenha())
                     {
                         BarTextColor = Color.White
                     };
