@@ -25,14 +25,14 @@ namespace Guardian
     }
 
     // the parent's messages
-    public class IncomingViewCell : ChatViewCell
+    public class OutgoingViewCell : ChatViewCell
     {
-        public IncomingViewCell() : base("Você", LayoutOptions.End) { }
+        public OutgoingViewCell() : base("Você", LayoutOptions.End) { }
     }
 
     // the child's messages
-    public class OutgoingViewCell : ChatViewCell
+    public class IncomingViewCell : ChatViewCell
     {
-        public OutgoingViewCell() : base("Filho", LayoutOptions.Start) { }
+        public IncomingViewCell() : base("Filho", LayoutOptions.Start) { }
     }
 }

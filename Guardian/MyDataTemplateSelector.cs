@@ -32,7 +32,7 @@ namespace Guardian
                 return null;
 
             
-            return messageVm.Type == ChatMessageType.Parent ? incomingDataTemplate : outgoingDataTemplate;
+            return messageVm.Type == ChatMessageType.Parent ? outgoingDataTemplate : incomingDataTemplate;
         }
 
 
