@@ -153,19 +153,9 @@ namespace Guardian
         {
             try
             {
-                var stackOne = stepZero;
-                var stackTwo = stepOne;
-                var stackThree = stepTwo;
-                var stackFour = stepThree;
-                var stackFive = stepFour;
-                var stackSix = stepFive;
-                var stackSeven = stepSix;
-                var stackEigth = stepSeven;
-                var stackNine = stepEigth;
-
-                stepTen.IsVisible = stepNine.IsVisible = stackNine.IsVisible = stackEigth.IsVisible = stackSeven.IsVisible =
-                    stackSix.IsVisible = stackFive.IsVisible = stackFour.IsVisible = stackThree.IsVisible =
-                        stackTwo.IsVisible = stackOne.IsVisible = false;
+                stepTen.IsVisible = stepNine.IsVisible = stepEigth.IsVisible = stepSeven.IsVisible = stepSix.IsVisible =
+                    stepFive.IsVisible = stepFour.IsVisible = stepThree.IsVisible = stepTwo.IsVisible =
+                        stepOne.IsVisible = stepZero.IsVisible = false;
 
                 switch (step)
                 {
