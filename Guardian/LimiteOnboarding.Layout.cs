@@ -189,7 +189,7 @@ namespace Guardian
 
 		static string Translate(string key)
 		{
-			return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+			return (string)new TranslateExtension { Text = key }.ProvideValue(null);
 		}
 
 		static StackLayout CreateStepLayout()
