@@ -293,8 +293,8 @@ public partial class LimiteTempo : ContentPage {
         _isAllLocked = _timeLimit.IsAllLocked;
         startTime.Time = TimeSpan.Parse(_timeLimit.StartTime);
         endTime.Time = TimeSpan.Parse(_timeLimit.EndTime);
-        foreach (string child in _timeLimit.DaysOfWeek) {
-          this.FindByName<Button>(child).BackgroundColor =
+        foreach (string day in _timeLimit.DaysOfWeek) {
+          this.FindByName<Button>(day).BackgroundColor =
               Color.FromHex("#CC236D");
         }
         SetBlockedApps();
