@@ -225,9 +225,9 @@ namespace Guardian
                         break;
                 }
             }
-            catch (Exception b)
+            catch (Exception ex)
             {
-                SessionManager.CheckNetThenLog(b, $"{nameof(NovaConta)}.{nameof(BirthMonthOnSelectedIndexChanged)}");
+                SessionManager.CheckNetThenLog(ex, $"{nameof(NovaConta)}.{nameof(BirthMonthOnSelectedIndexChanged)}");
             }
         }
 
@@ -429,9 +429,9 @@ namespace Guardian
                         AppResources.AlertBtnOk);
                 }
             }
-            catch (Exception p)
+            catch (Exception ex)
             {
-                SessionManager.CheckNetThenLog(p, $"{nameof(NovaConta)}.{nameof(Cadastro_Clicked)}");
+                SessionManager.CheckNetThenLog(ex, $"{nameof(NovaConta)}.{nameof(Cadastro_Clicked)}");
             }
             finally
             {
@@ -621,9 +621,9 @@ namespace Guardian
 
                 return false;
             }
-            catch (Exception t)
+            catch (Exception ex)
             {
-                SessionManager.CheckNetThenLog(t, $"{nameof(NovaConta)}.{nameof(ValidateForm)}");
+                SessionManager.CheckNetThenLog(ex, $"{nameof(NovaConta)}.{nameof(ValidateForm)}");
 
                 return false;
             }
@@ -677,9 +677,9 @@ namespace Guardian
             {
                 return base.OnBackButtonPressed();
             }
-            catch (Exception g)
+            catch (Exception ex)
             {
-                SessionManager.CheckNetThenLog(g, $"{nameof(NovaConta)}.{nameof(OnBackButtonPressed)}");
+                SessionManager.CheckNetThenLog(ex, $"{nameof(NovaConta)}.{nameof(OnBackButtonPressed)}");
                 return false;
             }
         }
