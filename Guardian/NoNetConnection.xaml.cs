@@ -18,8 +18,7 @@ namespace Guardian
 
         async void BtnRetryConnectionClicked(object sender, EventArgs e)
         {
-            var checkNet = await DeviceLogBusiness.CheckNet();
-            if (checkNet)
+            if (await DeviceLogBusiness.CheckNet())
             {
                 Application.Current.MainPage = new NavigationPage(new NewHome());
             }
