@@ -227,14 +227,14 @@ namespace Guardian
                 {
                     await Task.Delay(2000);
                     email = email.Trim().ToLower();
-                    var valid = await ValidateLogin(email,senha);
+                    var hasError = await ValidateLogin(email,senha);
                     int i = 0;
-                    while(valid && i <= 3)
+                    while(hasError && i <= 3)
                     {
-                        valid = await ValidateLogin(email,senha);
+                        hasError = await ValidateLogin(email,senha);
                         i++;
                     }
-                    if(valid)
+                    if(hasError)
                     {
                         await DisplayAlert(AppResources.AlertTitleErrorOops, AppResources.LoginErro, AppResources.AlertBtnOk);
 
