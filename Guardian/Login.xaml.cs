@@ -267,8 +267,7 @@ namespace Guardian
             bool boolContinue = false;
             try
             {
-                var parentModel = await LoginBusiness.ValidateAndLogAccess(new ParentModel { Email = email, Password = senha, Platform = Device.RuntimePlatform });
-                _parentModel = parentModel;
+                _parentModel = await LoginBusiness.ValidateAndLogAccess(new ParentModel { Email = email, Password = senha, Platform = Device.RuntimePlatform });
 
                 if (string.IsNullOrWhiteSpace(_parentModel?.Email))
                 {
