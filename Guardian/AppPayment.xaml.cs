@@ -40,16 +40,16 @@ namespace Guardian
                 LoadingMedium.IsRunning = LoadingMedium.IsVisible =
                 LoadingComplete.IsRunning = LoadingComplete.IsVisible = true;
 
-                var prodtus = await InAppPurchase.GetProductsInfo();
+                var products = await InAppPurchase.GetProductsInfo();
 
                 bool IsiOS = Device.RuntimePlatform == "iOS" ? true : false;
-                if (prodtus == null)
+                if (products == null)
                 {
                     await DisplayAlert(AppResources.AlertTitleErrorOops, AppResources.AppPaymentNoConnectionToPaymentService + " " + (IsiOS ? AppResources.AppPaymentNoConnectionToApple : AppResources.AppPaymentNoConnectionToGoogle) + ", " + AppResources.AlertTextPleaseDoItAgainLater + ".", AppResources.AlertBtnOk);
                     return;
                 }
 
-                foreach (var o in prodtus)
+                foreach (var o in products)
                 {
                     switch (o.ProductID)
                     {
