@@ -42,7 +42,7 @@ namespace Guardian
 
                 var products = await InAppPurchase.GetProductsInfo();
 
-                bool IsiOS = Device.RuntimePlatform == "iOS" ? true : false;
+                bool IsiOS = Device.RuntimePlatform == "iOS";
                 if (products == null)
                 {
                     await DisplayAlert(AppResources.AlertTitleErrorOops, AppResources.AppPaymentNoConnectionToPaymentService + " " + (IsiOS ? AppResources.AppPaymentNoConnectionToApple : AppResources.AppPaymentNoConnectionToGoogle) + ", " + AppResources.AlertTextPleaseDoItAgainLater + ".", AppResources.AlertBtnOk);
