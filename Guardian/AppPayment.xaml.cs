@@ -174,7 +174,7 @@ namespace Guardian
             }
         }
 
-        private async void Handle_Tapped(object sender, EventArgs e)
+        private async void TermsOfUse_Tapped(object sender, EventArgs e)
         {
             try
             {
