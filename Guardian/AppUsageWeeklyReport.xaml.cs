@@ -346,19 +346,19 @@ namespace Guardian
             }
         }
 
-        void Button_Clicked(object sender, EventArgs e)
+        void BtnAge_Clicked(object sender, EventArgs e)
         {
             var button = (Button)sender;
             _age = Convert.ToInt32(button.CommandParameter.ToString());
         }
 
-        void Button_Clicked_1(object sender, EventArgs e)
+        void BtnUsageStatus_Clicked(object sender, EventArgs e)
         {
             var button = (Button)sender;
             _usageStatus = button.CommandParameter.ToString();
         }
 
-        void Button_Clicked_2(object sender, EventArgs e)
+        void BtnChangeGauge_Clicked(object sender, EventArgs e)
         {
             LoadIndex();
         }
