@@ -360,7 +360,7 @@ namespace Guardian
 			await Navigation.PopToRootAsync();
 		}
 
-		private async void TapGestureRecognizer_OnTapped(object sender, EventArgs e)
+		private async void frmUpdateTime_OnTapped(object sender, EventArgs e)
 		{
 			if (_parentModel.IsPremiumOrFreemium) return;
 
