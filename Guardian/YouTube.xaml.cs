@@ -76,9 +76,9 @@ namespace Guardian
             {
                 YoutubeChannels model = (YoutubeChannels)e.Item;
 
-                string urlFace = $"https://www.youtube.com/channel/{model.Id}";
+                string channelUrl = $"https://www.youtube.com/channel/{model.Id}";
 
-                await Browser.OpenAsync(urlFace, new BrowserLaunchOptions()
+                await Browser.OpenAsync(channelUrl, new BrowserLaunchOptions()
                 {
                     LaunchMode = BrowserLaunchMode.SystemPreferred,
                     TitleMode = BrowserTitleMode.Show,
@@ -97,9 +97,9 @@ namespace Guardian
             {
                 YouTubeVideos model = (YouTubeVideos)e.Item;
 
-                string urlFace = $"https://www.youtube.com/watch?v={model.Id}";
+                string videoUrl = $"https://www.youtube.com/watch?v={model.Id}";
 
-                await Browser.OpenAsync(urlFace, new BrowserLaunchOptions()
+                await Browser.OpenAsync(videoUrl, new BrowserLaunchOptions()
                 {
                     LaunchMode = BrowserLaunchMode.SystemPreferred,
                     TitleMode = BrowserTitleMode.Show,
