@@ -283,14 +283,14 @@ namespace Guardian
                 return;
             }
 
-            List<YoutubeChannels> listvideos = new List<YoutubeChannels>();
-            foreach (Items video in model.Items)
+            List<YoutubeChannels> listChannels = new List<YoutubeChannels>();
+            foreach (Items channel in model.Items)
             {
-                listvideos.Add(new YoutubeChannels
+                listChannels.Add(new YoutubeChannels
                 {
-                    Id = video.Snippet.ResourceId.ChannelId,
-                    Title = video.Snippet.Title,
-                    Thumbnail = video.Snippet.Thumbnails.High.Url
+                    Id = channel.Snippet.ResourceId.ChannelId,
+                    Title = channel.Snippet.Title,
+                    Thumbnail = channel.Snippet.Thumbnails.High.Url
                 });
             }
 
@@ -300,7 +300,7 @@ namespace Guardian
                 {
                     new YouTubeModel
                     {
-                        ChildId = _childId, Channels = listvideos
+                        ChildId = _childId, Channels = listChannels
                     }
                 };
                 SessionManager.Set(SessionKey.YoutubeListModel, _youtubeListModel);
@@ -310,13 +310,13 @@ namespace Guardian
                 var index = _youtubeListModel.FindIndex(x => x.ChildId == _childId);
                 if (index > -1)
                 {
-                    _youtubeListModel[index].Channels = listvideos;
+                    _youtubeListModel[index].Channels = listChannels;
                     SessionManager.Set(SessionKey.YoutubeListModel, _youtubeListModel);
                 }
             }
 
             loadingChannels.IsVisible = false;
-            lstSubscribers.ItemsSource = listvideos;
+            lstSubscribers.ItemsSource = listChannels;
         }
 
         bool ValidateToken(YouTubeAccessModel model)
