@@ -117,7 +117,7 @@ namespace Guardian
         {
             try
             {
-                YouTubeModel youtube = HasYoutubeCache();
+                YouTubeModel youtube = GetYoutubeCache();
 
                 var model = youtube?.Access;
                 if (!ValidateToken(model))
@@ -152,7 +152,7 @@ namespace Guardian
         {
             try
             {
-                YouTubeModel youtube = HasYoutubeCache();
+                YouTubeModel youtube = GetYoutubeCache();
 
                 if (youtube != null)
                 {
@@ -177,7 +177,7 @@ namespace Guardian
         {
             try
             {
-                YouTubeModel youtube = HasYoutubeCache();
+                YouTubeModel youtube = GetYoutubeCache();
 
                 if (youtube != null)
                 {
@@ -199,7 +199,7 @@ namespace Guardian
             }
         }
 
-        YouTubeModel HasYoutubeCache()
+        YouTubeModel GetYoutubeCache()
         {
             try
             {
@@ -400,7 +400,7 @@ namespace Guardian
                     youMod.ExpiresAt = DateTime.Now.AddMinutes(55);
 
                     // Get the configured Youtube from Cache
-                    HasYoutubeCache();
+                    GetYoutubeCache();
 
                     if (SessionManager.Get<List<YouTubeModel>>(SessionKey.YoutubeListModel) == null)
                         _youtubeListModel = new List<YouTubeModel>
@@ -441,7 +441,7 @@ namespace Guardian
         {
             base.OnDisappearing();
 
-            if (HasYoutubeCache() != null && !SessionManager.Get<bool>(SessionKey.CameraAskAgain))
+            if (GetYoutubeCache() != null && !SessionManager.Get<bool>(SessionKey.CameraAskAgain))
             {
                 await Navigation.PushModalAsync(new FeatureFeedback(_tester));
                 SessionManager.Set(SessionKey.CameraAskAgain, true);
