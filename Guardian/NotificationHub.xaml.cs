@@ -62,8 +62,8 @@ namespace Guardian
                 if (!result) return;
 
                 var id = ((Button)sender)?.CommandParameter?.ToString();
-                var action = await NotificationBusiness.DeleteById(id);
-                if (!action)
+                var deleted = await NotificationBusiness.DeleteById(id);
+                if (!deleted)
                 {
                     _toast.shortAlert(AppResources.NotificationHubNotificationDeletedError);
                     return;
@@ -105,8 +105,8 @@ namespace Guardian
                     AppResources.AlertBtnNo);
                 if (!result) return;
 
-                var r = await NotificationBusiness.DeleteByParentId(_parentModel._id);
-                if (r)
+                var deleted = await NotificationBusiness.DeleteByParentId(_parentModel._id);
+                if (deleted)
                 {
                     await listGerenciar.TranslateTo(500, 0);
                     lbl_ThereIsNothing.IsVisible = true;
