@@ -98,9 +98,7 @@ namespace Guardian
         {
             if (await DisplayAlert(AppResources.PlanRestrictionTitle, AppResources.PlanRestrictionTextWouldBePremium2, AppResources.AlertBtnYes, AppResources.AlertBtnNo))
             {
-                var device = Device.RuntimePlatform;
-
-                if (device == Device.iOS)
+                if (Device.RuntimePlatform == Device.iOS)
                 {
                     await Navigation.PushAsync(new AppPayment());
                 }
@@ -533,9 +531,7 @@ namespace Guardian
 
         private async void frmNotPremium_OnTapped(object sender, EventArgs e)
         {
-            var device = Device.RuntimePlatform;
-
-            if (device == Device.Android)
+            if (Device.RuntimePlatform == Device.Android)
             {
                 await Navigation.PushModalAsync(new ChoosePayment());
                 return;
