@@ -40,16 +40,16 @@ namespace Guardian
                 LoadingMedium.IsRunning = LoadingMedium.IsVisible =
                 LoadingComplete.IsRunning = LoadingComplete.IsVisible = true;
 
-                var prodtus = await InAppPurchase.GetProductsInfo();
+                var products = await InAppPurchase.GetProductsInfo();
 
-                bool IsiOS = Device.RuntimePlatform == "iOS" ? true : false;
-                if (prodtus == null)
+                bool IsiOS = Device.RuntimePlatform == "iOS";
+                if (products == null)
                 {
                     await DisplayAlert(AppResources.AlertTitleErrorOops, AppResources.AppPaymentNoConnectionToPaymentService + " " + (IsiOS ? AppResources.AppPaymentNoConnectionToApple : AppResources.AppPaymentNoConnectionToGoogle) + ", " + AppResources.AlertTextPleaseDoItAgainLater + ".", AppResources.AlertBtnOk);
                     return;
                 }
 
-                foreach (var o in prodtus)
+                foreach (var o in products)
                 {
                     switch (o.ProductID)
                     {
@@ -174,7 +174,7 @@ namespace Guardian
             }
         }
 
-        private async void Handle_Tapped(object sender, EventArgs e)
+        private async void TermsOfUse_Tapped(object sender, EventArgs e)
         {
             try
             {

@@ -76,9 +76,9 @@ namespace Guardian
             {
                 YoutubeChannels model = (YoutubeChannels)e.Item;
 
-                string urlFace = $"https://www.youtube.com/channel/{model.Id}";
+                string channelUrl = $"https://www.youtube.com/channel/{model.Id}";
 
-                await Browser.OpenAsync(urlFace, new BrowserLaunchOptions()
+                await Browser.OpenAsync(channelUrl, new BrowserLaunchOptions()
                 {
                     LaunchMode = BrowserLaunchMode.SystemPreferred,
                     TitleMode = BrowserTitleMode.Show,
@@ -97,9 +97,9 @@ namespace Guardian
             {
                 YouTubeVideos model = (YouTubeVideos)e.Item;
 
-                string urlFace = $"https://www.youtube.com/watch?v={model.Id}";
+                string videoUrl = $"https://www.youtube.com/watch?v={model.Id}";
 
-                await Browser.OpenAsync(urlFace, new BrowserLaunchOptions()
+                await Browser.OpenAsync(videoUrl, new BrowserLaunchOptions()
                 {
                     LaunchMode = BrowserLaunchMode.SystemPreferred,
                     TitleMode = BrowserTitleMode.Show,
@@ -117,7 +117,7 @@ namespace Guardian
         {
             try
             {
-                YouTubeModel youtube = HasYoutubeCache();
+                YouTubeModel youtube = GetYoutubeCache();
 
                 var model = youtube?.Access;
                 if (!ValidateToken(model))
@@ -152,7 +152,7 @@ namespace Guardian
         {
             try
             {
-                YouTubeModel youtube = HasYoutubeCache();
+                YouTubeModel youtube = GetYoutubeCache();
 
                 if (youtube != null)
                 {
@@ -177,7 +177,7 @@ namespace Guardian
         {
             try
             {
-                YouTubeModel youtube = HasYoutubeCache();
+                YouTubeModel youtube = GetYoutubeCache();
 
                 if (youtube != null)
                 {
@@ -199,7 +199,7 @@ namespace Guardian
             }
         }
 
-        YouTubeModel HasYoutubeCache()
+        YouTubeModel GetYoutubeCache()
         {
             try
             {
@@ -283,14 +283,14 @@ namespace Guardian
                 return;
             }
 
-            List<YoutubeChannels> listvideos = new List<YoutubeChannels>();
-            foreach (Items video in model.Items)
+            List<YoutubeChannels> listChannels = new List<YoutubeChannels>();
+            foreach (Items channel in model.Items)
             {
-                listvideos.Add(new YoutubeChannels
+                listChannels.Add(new YoutubeChannels
                 {
-                    Id = video.Snippet.ResourceId.ChannelId,
-                    Title = video.Snippet.Title,
-                    Thumbnail = video.Snippet.Thumbnails.High.Url
+                    Id = channel.Snippet.ResourceId.ChannelId,
+                    Title = channel.Snippet.Title,
+                    Thumbnail = channel.Snippet.Thumbnails.High.Url
                 });
             }
 
@@ -300,7 +300,7 @@ namespace Guardian
                 {
                     new YouTubeModel
                     {
-                        ChildId = _childId, Channels = listvideos
+                        ChildId = _childId, Channels = listChannels
                     }
                 };
                 SessionManager.Set(SessionKey.YoutubeListModel, _youtubeListModel);
@@ -310,13 +310,13 @@ namespace Guardian
                 var index = _youtubeListModel.FindIndex(x => x.ChildId == _childId);
                 if (index > -1)
                 {
-                    _youtubeListModel[index].Channels = listvideos;
+                    _youtubeListModel[index].Channels = listChannels;
                     SessionManager.Set(SessionKey.YoutubeListModel, _youtubeListModel);
                 }
             }
 
             loadingChannels.IsVisible = false;
-            lstSubscribers.ItemsSource = listvideos;
+            lstSubscribers.ItemsSource = listChannels;
         }
 
         bool ValidateToken(YouTubeAccessModel model)
@@ -400,7 +400,7 @@ namespace Guardian
                     youMod.ExpiresAt = DateTime.Now.AddMinutes(55);
 
                     // Get the configured Youtube from Cache
-                    HasYoutubeCache();
+                    GetYoutubeCache();
 
                     if (SessionManager.Get<List<YouTubeModel>>(SessionKey.YoutubeListModel) == null)
                         _youtubeListModel = new List<YouTubeModel>
@@ -441,7 +441,7 @@ namespace Guardian
         {
             base.OnDisappearing();
 
-            if (HasYoutubeCache() != null && !SessionManager.Get<bool>(SessionKey.CameraAskAgain))
+            if (GetYoutubeCache() != null && !SessionManager.Get<bool>(SessionKey.CameraAskAgain))
             {
                 await Navigation.PushModalAsync(new FeatureFeedback(_tester));
                 SessionManager.Set(SessionKey.CameraAskAgain, true);
