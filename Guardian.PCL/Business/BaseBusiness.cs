@@ -54,7 +54,7 @@ namespace Guardian.PCL.Business
 
         protected static string GetCallingCodeUrl() => "api/callingcodes";
 
-        protected static string GetAlphadeUrl(string alpha3Code) => new Uri(ApiUrl, "api/alpha/" + alpha3Code).ToString();
+        protected static string GetAlphaCodeUrl(string alpha3Code) => new Uri(ApiUrl, "api/alpha/" + alpha3Code).ToString();
 
         protected static string GetYouTubeSubsUrl(string token) =>
             new Uri(ApiUrl, "youtube/v3/subscriptions?part=snippet&mine=true&maxResults=50&access_token=" + token).ToString();

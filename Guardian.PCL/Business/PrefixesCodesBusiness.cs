@@ -38,7 +38,7 @@ namespace Guardian.PCL.Business
             {
                 using HttpClient client = new HttpClient();
 
-                HttpResponseMessage response = await client.GetAsync(GetAlphadeUrl(Alpha3Code));
+                HttpResponseMessage response = await client.GetAsync(GetAlphaCodeUrl(Alpha3Code));
 
                 HasNetConnection = response.IsSuccessStatusCode;
 
