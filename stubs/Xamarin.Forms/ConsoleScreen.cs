@@ -10,7 +10,7 @@
 //   back | answer TEXT | show | quit, and the verbs other stand-ins add (AddCommand, Ask).
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
+using System.Diagnostics.Tracing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -615,7 +615,7 @@ internal sealed class UiContext : SynchronizationContext
     int timerGeneration;
     Thread pumpThread;
 
-    UiContext() => DiagnosticListener.AllListeners.Subscribe(new HttpWatch());
+    UiContext() => new HttpWatch();
 
     public override SynchronizationContext CreateCopy() => this;
 
@@ -741,29 +741,26 @@ internal sealed class UiContext : SynchronizationContext
         }
     }
 
-    // counts the HTTP requests between the HttpClient diagnostics' Start and Stop events
-    sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    // counts the HttpClient calls between the System.Net.Http telemetry's RequestStart and RequestStop: the
+    // latter comes once the response's body is read, as the call returns (and posts its awaiting code here)
+    sealed class HttpWatch : EventListener
     {
-        public void OnNext(DiagnosticListener listener)
+        protected override void OnEventSourceCreated(EventSource source)
         {
-            if (listener.Name == "HttpHandlerDiagnosticListener")
-                listener.Subscribe(this, name => name.StartsWith("System.Net.Http.HttpRequestOut"));
+            if (source.Name == "System.Net.Http")
+                EnableEvents(source, EventLevel.Informational);
         }
 
-        public void OnNext(KeyValuePair<string, object> e)
+        protected override void OnEventWritten(EventWrittenEventArgs e)
         {
-            if (e.Key.EndsWith(".Start"))
+            if (e.EventName == "RequestStart")
                 Interlocked.Increment(ref Instance.httpInFlight);
-            else if (e.Key.EndsWith(".Stop"))
+            else if (e.EventName == "RequestStop")
                 lock (Instance.gate)
                 {
                     Instance.httpInFlight--;
                     Monitor.PulseAll(Instance.gate);
                 }
         }
-
-        public void OnCompleted() { }
-
-        public void OnError(Exception error) { }
     }
 }
