@@ -81,11 +81,14 @@ namespace Guardian
             bool showTodaySeparator = false;
             bool showYesterdaySeparator = false;
             DateTime? endSeparatorDay = null;
+            // the days as they fall in Brasília, where the rows' own times are shown
+            var today = PCL.Helpers.Extensions.ConvertDateToBrazilianDate(DateTime.UtcNow).Date;
 
             foreach (var item in listHistory)
             {
                 string daySeparatorText = string.Empty;
-                switch ((DateTime.Today - item.InsertDate.Date).Days)
+                var day = PCL.Helpers.Extensions.ConvertDateToBrazilianDate(item.InsertDate).Date;
+                switch ((today - day).Days)
                 {
                     case 0:
                         if (!showTodaySeparator)
@@ -113,11 +116,11 @@ namespace Guardian
                         break;
                     default:
 
-                        if (endSeparatorDay != item.InsertDate.Date)
+                        if (endSeparatorDay != day)
                         {
-                            endSeparatorDay = item.InsertDate.Date;
+                            endSeparatorDay = day;
                             showDaySeparator = true;
-                            daySeparatorText = item.InsertDate.ToString("dd/MM/yyyy");
+                            daySeparatorText = day.ToString("dd/MM/yyyy");
                         }
                         else
                         {

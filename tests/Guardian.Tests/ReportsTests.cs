@@ -174,14 +174,17 @@ public class ReportsTests(ApiFixture api)
         var parent = await Phone.SignUp("Ana");
         var davi = await Child(parent, "Davi", await ChildPhone("Celular do Davi"));
         await Child(parent, "Eva");
-        // a week ago at 23:30 in Brasília, the next day in UTC
-        var lastWeek = new DateTimeOffset(DateTimeOffset.UtcNow.Date.AddDays(-7).AddHours(23.5), TimeSpan.FromHours(-3));
+        // a week ago at 23:30 and yesterday at 22:30 in Brasília, the next day in UTC, then today at 00:00 and now; all sent in UTC (…Z), as the API dates its own records
+        var brasilia = TimeSpan.FromHours(-3);
+        var today = DateTimeOffset.UtcNow.ToOffset(brasilia).Date;
+        var lastWeek = new DateTimeOffset(today.AddDays(-7).AddHours(23.5), brasilia);
+        var yesterday = new DateTimeOffset(today.AddDays(-1).AddHours(22.5), brasilia);
         await api.Send("api/installedapps", new[]
         {
-            new { ChildId = davi._id, DeviceName = "Celular do Davi", AppName = "Snapchat", PackageName = "com.snapchat.android", Action = "Installed", InsertDate = lastWeek },
-            new { ChildId = davi._id, DeviceName = "Celular do Davi", AppName = "TikTok", PackageName = "com.zhiliaoapp.musically", Action = "Installed", InsertDate = DateTimeOffset.Now.AddDays(-1) },
-            new { ChildId = davi._id, DeviceName = "Celular do Davi", AppName = "Discord", PackageName = "com.discord", Action = "Installed", InsertDate = DateTimeOffset.Now.AddMinutes(-5) },
-            new { ChildId = davi._id, DeviceName = "Celular do Davi", AppName = "Roblox", PackageName = "com.roblox.client", Action = "Uninstalled", InsertDate = DateTimeOffset.Now }
+            new { ChildId = davi._id, DeviceName = "Celular do Davi", AppName = "Snapchat", PackageName = "com.snapchat.android", Action = "Installed", InsertDate = lastWeek.UtcDateTime },
+            new { ChildId = davi._id, DeviceName = "Celular do Davi", AppName = "TikTok", PackageName = "com.zhiliaoapp.musically", Action = "Installed", InsertDate = yesterday.UtcDateTime },
+            new { ChildId = davi._id, DeviceName = "Celular do Davi", AppName = "Discord", PackageName = "com.discord", Action = "Installed", InsertDate = new DateTimeOffset(today, brasilia).UtcDateTime },
+            new { ChildId = davi._id, DeviceName = "Celular do Davi", AppName = "Roblox", PackageName = "com.roblox.client", Action = "Uninstalled", InsertDate = DateTime.UtcNow }
         });
         Phone.Start(loggedIn: parent);
 
@@ -189,7 +192,7 @@ public class ReportsTests(ApiFixture api)
         Assert.Contains("[childName] Label: Davi", history);
         Assert.Contains("0: Hoje | Roblox | Desinstalado", history);
         Assert.Contains("1: Discord | Instalado", history);
-        Assert.Contains("2: Ontem | TikTok | Instalado", history);
+        Assert.Contains($"2: Ontem | TikTok | Instalado | {yesterday:dd/MM/yyyy} 22:30", history);
         Assert.Contains($"3: {lastWeek:dd/MM/yyyy} | Snapchat | Instalado | {lastWeek:dd/MM/yyyy} 23:30", history);
         Assert.Contains(AppResources.AppsHistorySeeItOnGoogle, Phone.Do("item lstHistory 2"));
         Assert.Contains("[launcher] https://play.google.com/store/apps/details?id=com.zhiliaoapp.musically", Phone.Do("answer " + AppResources.AlertBtnYes));
